@@ -1,0 +1,4 @@
+public class GameProduct : Inapp
+{
+    public string unit;
+}

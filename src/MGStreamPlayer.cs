@@ -1,0 +1,22 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class MGStreamPlayer : MonoBehaviour
+{
+    void Start()
+    {
+        StopCoroutine("UpdatePosition");
+        StartCoroutine("UpdatePosition");
+    }
+
+    private IEnumerator UpdatePosition()
+    {
+        while (true)
+        {
+            MGStreamManager mg = MGStreamManager.GetInstance();
+            mg.PlayerChangePosition(transform.position);
+            yield return new WaitForSeconds(1.0f);
+        }
+    }
+}

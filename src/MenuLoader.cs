@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class MenuLoader : MonoBehaviour
+{
+	void Start()
+    {
+    	Jalnovio.Singleton<GameEvents>.Instance.MenuLoaded();
+    }
+}
