@@ -678,6 +678,9 @@ public class GameController : Singleton<GameController>{
 		if(!missionData.isAccepted){
 			missionData.isAccepted = true;
 			missionData.truckId = Instance.currentProfile.profileData.currentTruck;
+			int now = currentProfile.profileData.totalMinutes + environmentConfiguration.timeOffset;
+			missionData.deliveryAt += now - missionData.missionDriveTime;
+			missionData.missionDriveTime = now;
 
             Profiles.GetInstance().SaveProfile(currentProfile, Profiles.SaveType.AUTOSAVE);
 		}

@@ -7,6 +7,7 @@ public class MGAiScheduler : MonoBehaviour
 {
     private static MGAiScheduler instance;
     private Thread mAiThread;
+    private volatile bool mStopThread;
 
     private List<MGAiCar> mCars = new List<MGAiCar>();
     private List<MGAiLane> mAiLanes = new List<MGAiLane>();
@@ -28,7 +29,7 @@ public class MGAiScheduler : MonoBehaviour
         if (instance == null)
         {
             instance = this;
-            mAiThread = new Thread(new ThreadStart(AiUpdate));
+            mAiThread = new Thread(() => { try { AiUpdate(); } catch (Exception e) { Debug.LogError(e); } }) { IsBackground = true };
             mAiThread.Start();
         }
         else
@@ -104,7 +105,7 @@ public class MGAiScheduler : MonoBehaviour
     {
         bool firstRun = false;
 
-        while (true)
+        while (!mStopThread)
         {
             var timestamp = DateTime.Now;
 
@@ -150,7 +151,7 @@ public class MGAiScheduler : MonoBehaviour
 
         if (!mAiThread.IsAlive)
         {
-            mAiThread = new Thread(new ThreadStart(AiUpdate));
+            mAiThread = new Thread(() => { try { AiUpdate(); } catch (Exception e) { Debug.LogError(e); } }) { IsBackground = true };
             mAiThread.Start();
         }
 
@@ -179,7 +180,8 @@ public class MGAiScheduler : MonoBehaviour
     {
         if (mAiThread != null && mAiThread.IsAlive)
         {
-            mAiThread.Abort();
+            mStopThread = true;
+            mAiThread.Join();
         }
 
         mAiLanes.Clear();

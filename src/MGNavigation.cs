@@ -136,7 +136,6 @@ public class MGNavigation : MonoBehaviour {
 			{
 				if (pathfindingThread.IsAlive)
 				{
-					pathfindingThread.Abort();
 					pathfindingThread.Join();
 				}
 			}
@@ -174,7 +173,7 @@ public class MGNavigation : MonoBehaviour {
 		instance.currentCoroutine = instance.WaitForDataCoroutine(instance.vecLine);
 		instance.StartCoroutine(instance.currentCoroutine);
 		
-		pathfindingThread = new Thread(instance.Compute);
+		pathfindingThread = new Thread(() => { try { instance.Compute(); } catch (Exception e) { Debug.LogError(e); } }) { IsBackground = true };
 		pathfindingThread.Start();
 	}
 

@@ -212,6 +212,7 @@ public class MGStreamManager : MonoBehaviour
         {
             if (Vector3.Distance(tr.cityCollider.transform.position, position) < tr.cityCollider.radius)
             {
+                if (!tr.isLoading && !tr.isLoaded && tr.sceneName != string.Empty) scenesLoadingCount++;
                 tr.LoadScene();
             }
             else

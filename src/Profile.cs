@@ -317,7 +317,7 @@ public class Profile
 
 	public float GetPerkFactor(PerksObject perkObject)
 	{
-		int perkLevel = this.GetPerkLevel(perkObject.perkName);
+		int perkLevel = this.GetPerkLevel(perkObject.dictionaryKeyName);
 		PerksObject perksObject = Singleton<GameController>.Instance.perksSO.FirstOrDefault((PerksObject n) => perkObject.name == n.name);
 		if (perksObject != null)
 		{

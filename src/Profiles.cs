@@ -143,6 +143,7 @@ public class Profiles
 
 	public void LoadProfileCloud()
 	{
+		MGPlayerPrefs.useCloud = true;
 		if (MGPlayerPrefs.GetString("profileCloudID") != null)
 		{
 			MGPlayerPrefs.useCloud = true;
@@ -153,6 +154,7 @@ public class Profiles
 			Singleton<GameController>.Instance.currentSlot.slotId = profile.profileID;
 			this.Reinit();
 		}
+		MGPlayerPrefs.useCloud = false;
 	}
 
 	public List<string> GetPreviousList(string profileId)

@@ -181,7 +181,7 @@ public class UIJobs : Panel, IMapDisplay {
         Vector3 destinationPosition = destination.gameObject.transform.position;
         destinationPosition.y = 0;
         MGNavigation.FindAndDrawPath(sourcePosition, destinationPosition, 40f, MGNavigation.NavigationDrawMode.MAP, true);
-        MGNavigation.SwitchView(MGNavigation.NavigationDrawMode.MAP);
+        MGNavigation.SwitchView(MGNavigation.NavigationDrawMode.MAP, MGNavigation.NavigationDrawMode.MAP);
         MGAnalytics.getInstance().Firebase_LogViewItem(mission.missionPoint.name + " " + mission.destination.name, "Job", "Job", mission.profit);
     }
 

@@ -56,6 +56,10 @@ public class UINewProfile : Panel, IValidator {
 
             truckData.maxSpeed = truckData.truckObject.maxSpeed;
             truckData.maxFuel = truckData.truckObject.maxFuel;
+            truckData.engine = truckData.truckObject.engine;
+            truckData.gears = truckData.truckObject.gears;
+            truckData.mass = truckData.truckObject.mass;
+            truckData.durability = truckData.truckObject.durability;
             truckData.currentFuel = truckData.truckObject.maxFuel;
             truckData.texture = Resources.Load<Sprite>("TrucksImages/" + truckData.truckObject.image).texture;
             truckData.position = GameController.Instance.environmentConfiguration.firstPosition;

@@ -49,5 +49,20 @@ namespace Jalnovio
         {
             gameObject.SetActive(false);
         }
+
+        public void Save()
+        {
+            Profiles.GetInstance().SaveProfileToCloud(GameController.Instance.currentProfile);
+        }
+
+        public void Load()
+        {
+            Profiles.GetInstance().LoadProfileCloud();
+            Profile profile = Profiles.GetInstance().GetProfileByID(GameController.Instance.currentSlot.slotId);
+            if (profile != null)
+            {
+                GameController.Instance.SetProfile(profile);
+            }
+        }
 	}
 }

@@ -12,6 +12,7 @@ namespace UnityEngine
     {
         string nm;
         internal bool destroyed;
+        readonly object identity = new object(); // kept by MemberwiseClone, as Unity's native pointer is
 
         public string name
         {
@@ -20,7 +21,7 @@ namespace UnityEngine
         }
 
         internal static bool Dead(Object o) { return (object)o == null || o.destroyed; }
-        public static bool operator ==(Object x, Object y) { return Dead(x) || Dead(y) ? Dead(x) && Dead(y) : ReferenceEquals(x, y); }
+        public static bool operator ==(Object x, Object y) { return Dead(x) || Dead(y) ? Dead(x) && Dead(y) : ReferenceEquals(x.identity, y.identity); }
         public static bool operator !=(Object x, Object y) { return !(x == y); }
         public static implicit operator bool(Object exists) { return !Dead(exists); }
 

@@ -118,8 +118,10 @@ namespace UnityEngine
     {
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
-            localPoint = Vector2.zero;
-            return false;
+            // overlay canvas: the screen point relative to the rect's world position
+            Vector3 p = rect.InverseTransformPoint(new Vector3(screenPoint.x, screenPoint.y, rect.position.z));
+            localPoint = new Vector2(p.x, p.y);
+            return true;
         }
     }
 }

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IMapDisplay
+{
+    void SelectItem(Vector2 position);
+}

@@ -1,0 +1,4 @@
+public interface IValidator
+{
+    bool Validate();
+}

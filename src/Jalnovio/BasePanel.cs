@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Jalnovio
+{
+    public class BasePanel : MonoBehaviour
+    {
+        public string panelId;
+    }
+}

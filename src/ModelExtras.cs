@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ModelExtras : MonoBehaviour
+{
+    public ModificationsTypeObject modificationType;
+    public bool wheels;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ModificationPrefab : MonoBehaviour
+{
+    public ModificationsObject mod;
+}

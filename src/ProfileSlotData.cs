@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class ProfileSlotData
+{
+    public string slotId = string.Empty;
+}

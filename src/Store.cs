@@ -1,0 +1,6 @@
+public enum Store
+{
+    GooglePlay,
+    AppStore,
+    Amazon
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TrailerObject : ScriptableObject
+{
+    public string prefabName = string.Empty;
+}
