@@ -59,6 +59,7 @@ public static partial class World
             j.typeItemPrefab = TypeItem();
             j.typeItemEmptyPrefab = Item<ProductTypeItemEmpty>("TypeItemEmpty");
             j.typesGrid = List("TypesGrid", j.transform);
+            j.assistantStatus = Add<UIText>(Ui<Text>("AssistantStatus", j.transform).gameObject).gameObject;
         });
     }
 
@@ -85,6 +86,7 @@ public static partial class World
         c.selectedPatternData = new ModData();
         c.LongHaulPerkDistance = 140;
         Add<MenuLoader>(Go("MenuLoader"));
+        Add<AssistantsUpdate>(Go("AssistantsUpdate"));
         Camera("Main Camera");
 
         Canvas();
@@ -137,6 +139,7 @@ public static partial class World
         Ui<Button>("Cancel", garage.cancelAssistantMission.transform).onClick.AddListener(garage.cancelAssistantMission.CancelJob);
         garage.cancelAssistantMission.gameObject.SetActive(false);
         Wire(garage, "selectedPatternData", "truckModel");
+        garage.modTexts = new List<Text> { garage.maxSpeed, garage.maxFuel, garage.engine, garage.gears, garage.mass, garage.durability };
 
         dealer.garage = garage;
         dealer.workshop = workshop;
@@ -241,7 +244,10 @@ public static partial class World
         notes.singleNotification = Item<SingleNotification>("Notification");
         Snapshot shot = Panel<Snapshot>();
         shot.HUD = Go("HUD", canvas, true);
+        Add<CanvasGroup>(shot.HUD);
+        shot.ramka = new Texture2D(512, 512, TextureFormat.RGBA32, false) { name = "ramka" };
         Wire(shot);
+        Add<Image>(shot.cardGO);
         Wire(Ui<MissionDetails>("MissionDetails", shot.HUD.transform));
         Settings();
         Map(mapCam, jobs, AssistantJobs(Profile()));
@@ -285,7 +291,7 @@ public static partial class World
     static UICamera MapCamera()
     {
         GameObject camGo = Go("UICamera", Go("Map").transform, new Vector3(300, 2000, 300));
-        Add<Camera>(camGo).targetTexture = new RenderTexture(256, 256, 16);
+        Add<Camera>(camGo).targetTexture = new RenderTexture(1024, 1024, 16);
         UICamera ui = Add<UICamera>(camGo);
         ui.cameraObject = camGo.GetComponent<Camera>();
         ui.rideSettings = Add<UICameraSettings>(Go("RideSettings", camGo.transform));
@@ -293,6 +299,9 @@ public static partial class World
         ui.selectJobSettings.position = new Vector3(300, 2000, 300);
         ui.selectJobSettings.rotation = new Vector3(90, 0, 180);
         POIUpdate poiUpdate = Add<POIUpdate>(camGo);
+        poiUpdate.iconFilter = POIUpdate.IconFilter.All;
+        poiUpdate.ridePOIIconScale = 1;
+        poiUpdate.selectJobPOIIconScale = 2;
         UICameraModeSwitch sw = Add<UICameraModeSwitch>(camGo);
         sw.poiUpdate = poiUpdate;
         return ui;
@@ -332,6 +341,7 @@ public static partial class World
             p.sprite = Add<SpriteRenderer>(Go("Sprite", p.transform));
             p.cityName = Add<SpriteRenderer>(Go("Name", p.transform));
             Box(p.gameObject, new Vector3(80, 10, 80), true);
+            p.gameObject.layer = LayerMask.NameToLayer("UICamera");
         }
         Wire(Add<MapSourcePoint>(Go("MapSourcePoint", map)));
         Wire(Add<MapDestinationPoint>(Go("MapDestinationPoint", map)));

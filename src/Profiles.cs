@@ -173,6 +173,7 @@ public class Profiles
 			FileInfo fileInfo = array[i];
 			list.Add(fileInfo.Name);
 		}
+		list.Sort();
 		return list;
 	}
 

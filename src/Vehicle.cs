@@ -796,6 +796,7 @@ public class Vehicle : MonoBehaviour {
             Profile current_profile = Jalnovio.Singleton<GameController>.Instance.currentProfile;
             current_profile.trucks[current_profile.profileData.currentTruck].currentFuel = tank.currentFuel;
             TruckEvents.GetInstance().FuelChanged(tank.currentFuel, tank.tankCapacity);
+            this._currentFuel = tank.currentFuel;
         }
     }
 

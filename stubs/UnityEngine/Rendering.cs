@@ -24,10 +24,11 @@ namespace UnityEngine
 
         public void Render() { }
 
-        // Orthographic, 1 world unit per pixel: pixel (x, y) starts at position + right * x + up * y and looks along forward.
+        // Orthographic, 1 world unit per pixel, centred on the camera: pixel (x, y) of its target texture looks along forward.
         public Ray ScreenPointToRay(Vector3 p)
         {
-            return new Ray { origin = transform.position + transform.right * p.x + transform.up * p.y, direction = transform.forward };
+            Vector2 c = targetTexture != null ? new Vector2(targetTexture.width, targetTexture.height) * 0.5f : Vector2.zero;
+            return new Ray { origin = transform.position + transform.right * (p.x - c.x) + transform.up * (p.y - c.y), direction = transform.forward };
         }
     }
 
