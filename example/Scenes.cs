@@ -165,6 +165,7 @@ public static partial class World
         Wire(workshop, "selectedMod", "materialTmp");
 
         UIProfile profile = Profile();
+        profile.isGarage = true;
         UIStore store = Wire(Panel<UIStore>());
         CoinBox box = Wire(Ui<CoinBox>("CoinBox", store.transform), "product");
         box.product = CoinPack;
@@ -185,6 +186,7 @@ public static partial class World
         jobs.missionItemPrefab = JobRow();
         jobs.label = Add<UIText>(Ui<Text>("Label", jobs.transform).gameObject);
         Wire(jobs, "assistantData", "assistantTruckOnContourMap", "truckOnContourMap");
+        jobs.rideButton.onClick.AddListener(jobs.SelectMission);
         return jobs;
     }
 
@@ -226,6 +228,7 @@ public static partial class World
         jobs.toggleGroup = jobs.missionsListContainer.GetComponent<ToggleGroup>();
         jobs.missionItemPrefab = JobRow();
         Wire(jobs);
+        jobs.rideButton.onClick.AddListener(jobs.SelectMission);
         UIMissionCompleted done = Panel<UIMissionCompleted>();
         done.panelId = "MissionCompleted";
         done.typesGrid = List("TypesGrid", done.transform);
@@ -234,6 +237,7 @@ public static partial class World
         done.summaryItemsContainer = List("Summary", done.transform);
         done.summaryItem = Item<SummaryItem>("SummaryItem");
         done.trailerDamagePenaltyProduct = Fuel;
+        done.levelBonusProfitValue = 5;
         done.positiveColor = new Color(0, 1, 0, 1);
         done.negativeColor = Color.red;
         Wire(done, "type");
@@ -315,6 +319,8 @@ public static partial class World
         {
             GameObject display = Go("MapDisplay", jobs.transform, true);
             Add<RawImage>(display).texture = ui.cameraObject.targetTexture;
+            display.GetComponent<RectTransform>().offsetMax = new Vector2(512, 512);
+            display.GetComponent<RectTransform>().pivot = new Vector2(0, 0.5f);
             Add<RenderTextureDisplay>(display).panel = jobs;
             if (jobs is UIAssistantsJobs a)
             {

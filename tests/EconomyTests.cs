@@ -74,7 +74,6 @@ public class EconomyTests : GameTest
         Profile p = Current;
         TruckEvents.GetInstance().MissionAccepted();
         UIMissionCompleted done = Panel<UIMissionCompleted>();
-        done.levelBonusProfitValue = 5;
         int coins = p.profileData.coins, stars = p.profileData.stars, exp = p.profileData.playerExperience, perks = p.profileData.perkPoints;
 
         GameEvents.Instance.ParkingCompleted(EndMissionPoint.TriggerActionTypes.ENTERBACK);

@@ -12,6 +12,7 @@ public abstract class GameTest : IDisposable
     protected GameTest()
     {
         EngineHost.Reset();
+        Profiles.GetInstance().Reinit(); // a fresh start: no profile of an earlier test is known
         World.Register();
         SceneManager.LoadScene("Menu");
         EngineHost.Run(1f);

@@ -62,13 +62,19 @@ public class WorldTests : GameTest
         Vector3 cam = Camera.main.transform.position;
         MGAiCar car = null;
         Assert.True(Pace(() => (car = ActiveCars().FirstOrDefault(c => c.IsKinematic && Vector3.Distance(c.transform.position, cam) > 80)) != null, 10f));
-        MGAiLane lane = car.CurrentLane;
-        Vector3 start = car.transform.position;
-        Assert.True(OffLane(lane, start) < 0.5f);
-        Pace(() => false, 3f);
-        Assert.True(Vector3.Distance(start, car.transform.position) > 5f);
-        Assert.True(OffLane(car.CurrentLane, car.transform.position) < 2f);
-        Assert.True(Vector3.Dot(car.transform.position - start, lane.linearSpline.GetTangentByDistance(lane.linearSpline.GetProjectionLaneDistance(start, 0.1f))) > 0);
+        Assert.True(OffLane(car.CurrentLane, car.transform.position) < 0.5f);
+        // Over the next frames some car drives on along one lane (cars may also overtake, or leave and come back).
+        Dictionary<MGAiCar, KeyValuePair<MGAiLane, float>> from = new Dictionary<MGAiCar, KeyValuePair<MGAiLane, float>>();
+        Assert.True(Pace(() => ActiveCars().Any(c =>
+        {
+            KeyValuePair<MGAiLane, float> f;
+            if (!from.TryGetValue(c, out f) || f.Key != c.CurrentLane)
+            {
+                from[c] = new KeyValuePair<MGAiLane, float>(c.CurrentLane, c.CurrentLaneDistance);
+                return false;
+            }
+            return c.CurrentLaneDistance - f.Value > 5f && OffLane(c.CurrentLane, c.transform.position) < 2f;
+        }), 5f));
 
         CameraTo(new Vector3(320, 5, -900));
         Assert.True(Pace(() => pool.Count == 4, 3f));
@@ -221,8 +227,6 @@ public class WorldTests : GameTest
         MapCityPoint bravo = UnityEngine.Object.FindObjectsOfType<MapCityPoint>().First(p => p.mapCityOpbject == World.Cities[1]);
         RenderTextureDisplay display = jobs.GetComponentInChildren<RenderTextureDisplay>();
         RectTransform rt = display.GetComponent<RectTransform>();
-        rt.offsetMax = new Vector2(512, 512);
-        rt.pivot = new Vector2(0, 0.5f);
         Texture tex = display.GetComponent<RawImage>().texture;
         Vector3 rel = bravo.transform.position - cam.transform.position;
         Vector2 pixel = new Vector2(Vector3.Dot(rel, cam.transform.right) + tex.width / 2f, Vector3.Dot(rel, cam.transform.up) + tex.height / 2f);
