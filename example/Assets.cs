@@ -27,8 +27,8 @@ public static partial class World
             Res("Trucks/" + t.name, t);
             Res("TrucksImages/" + t.image, Sprite(t.image));
             Res("TrucksPrefabs/" + t.prefabName, TruckPrefab(t));
-            Res("TrucksModels/" + t.modelName, TruckModel(t, "TrucksModels"));
-            Res("TrucksDealer/" + t.modelName, TruckModel(t, "TrucksDealer"));
+            Res("TrucksModels/" + t.modelName, TruckModel(t));
+            Res("TrucksDealer/" + t.modelName, TruckModel(t));
             foreach (ModificationsTypeObject type in t.modifications)
             {
                 Res("ImagesAtlas/images_atlas/" + type.imageName, Sprite(type.imageName));
@@ -144,7 +144,7 @@ public static partial class World
         }
     }
 
-    static GameObject TruckModel(TruckObject t, string kind)
+    static GameObject TruckModel(TruckObject t)
     {
         GameObject g = Go(t.modelName);
         Go("CameraPoint", g.transform).transform.localPosition = new Vector3(0, 2, 0);

@@ -219,7 +219,7 @@ public static partial class World
     {
         Add<GameStart>(Go("GameStart"));
         UICamera mapCam = MapCamera();
-        PanelsManager pm = Canvas();
+        Canvas();
         UIPause pause = Panel<UIPause>();
         pause.currentJob = UnityEngine.Object.Instantiate(JobRow(), pause.transform).GetComponent<JobsSingleMission>();
         Wire(pause);
@@ -243,6 +243,12 @@ public static partial class World
         Wire(done, "type");
         Button next = Add<Button>(done.continueButton);
         next.onClick.AddListener(() => PanelsManager.Instance.Close());
+        Rate rate = Rate.getInstance();
+        rate.popup = Go("RatePopup", canvas, true);
+        Ui<Button>("Rate", rate.popup.transform).onClick.AddListener(rate.RateNow);
+        Ui<Button>("Later", rate.popup.transform).onClick.AddListener(rate.Later);
+        Ui<Button>("Never", rate.popup.transform).onClick.AddListener(rate.Never);
+        rate.popup.SetActive(false);
         UINotifications notes = Ui<UINotifications>("UINotifications", canvas);
         notes.notificationsList = List("Notifications", notes.transform);
         notes.singleNotification = Item<SingleNotification>("Notification");
@@ -270,24 +276,25 @@ public static partial class World
         pool.prefabs = new[] { AiCarPrefab.GetComponent<MGAiCar>(), PolicePrefab.GetComponent<MGAiCar>() };
 
         WeatherManager weather = Add<WeatherManager>(Go("WeatherManager"));
-        WeatherEffect rain = Asset<WeatherEffect>("Rain");
-        rain.beginingLength = 5;
-        rain.iterationMinLength = rain.iterationMaxLength = 20;
-        rain.canLoop = true;
+        WeatherEffect clear = Effect("Clear", 2), rain = Effect("Rain", 5);
         rain.soundToLoop = new AudioClip { name = "rain" };
         rain.particles = Prefab("Weather/RainParticles", Go("RainParticles"));
         Add<ParticleSystem>(rain.particles);
-        rain.sunLightSettings = new Gradient();
-        WeatherEffect clear = Asset<WeatherEffect>("Clear");
-        clear.beginingLength = 2;
-        clear.iterationMinLength = clear.iterationMaxLength = 20;
-        clear.canLoop = true;
-        clear.sunLightSettings = new Gradient();
         weather.effects = new[] { clear, rain };
         weather.sceneParticles = Add<ParticleSystem>(Go("SceneParticles", weather.transform));
         weather.sceneAudioSource = Add<AudioSource>(Go("SceneAudio", weather.transform));
         Add<GameTimer>(Go("GameTimer"));
         Add<Mandate>(Go("Mandate"));
+    }
+
+    static WeatherEffect Effect(string name, float begin)
+    {
+        WeatherEffect e = Asset<WeatherEffect>(name);
+        e.beginingLength = begin;
+        e.iterationMinLength = e.iterationMaxLength = 20;
+        e.canLoop = true;
+        e.sunLightSettings = new Gradient();
+        return e;
     }
 
     // The map: its camera (map mode switch and POI icons), city points, the source/destination markers and the navigation.

@@ -17,7 +17,7 @@ public class Assistants : MonoBehaviour
         Refresh();
     }
 
-    public void Refresh()
+    void Refresh()
     {
         for (int i = listContainer.childCount - 1; i >= 0; i--)
         {

@@ -11,7 +11,6 @@ public class TutorialManager : MonoBehaviour
     public Text titleText;
     public Text bodyText;
     public Image image;
-    public TutorialData currentPage;
 
     void Awake()
     {
@@ -38,7 +37,6 @@ public class TutorialManager : MonoBehaviour
             return;
         }
         MarkShown(id);
-        instance.currentPage = page;
         if (instance.titleText != null) instance.titleText.text = page.title;
         if (instance.bodyText != null) instance.bodyText.text = page.text;
         if (instance.image != null) instance.image.sprite = page.image;
@@ -69,7 +67,6 @@ public class TutorialManager : MonoBehaviour
 
     public void ClosePopup()
     {
-        currentPage = null;
         if (popup != null)
         {
             popup.SetActive(false);

@@ -51,11 +51,6 @@ namespace Jalnovio
             return null;
         }
 
-        public void Open(Panel panel)
-        {
-            Open(panel, null);
-        }
-
         public void Open(Panel panel, Dictionary<string, object> panelParams = null)
         {
             int index = stack.IndexOf(panel);

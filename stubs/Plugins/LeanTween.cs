@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum LeanTweenType { notUsed, linear, easeInOutCubic, easeInOutElastic }
+public enum LeanTweenType { linear, easeInOutCubic, easeInOutElastic }
 
 public class LTDescr
 {

@@ -4,9 +4,9 @@ using UnityEngine;
 
 namespace Vectrosity
 {
-    public enum LineType { Continuous, Discrete, Points }
+    public enum LineType { Continuous }
 
-    public enum Joins { Fill, Weld, None }
+    public enum Joins { Fill }
 
     public class VectorLine
     {

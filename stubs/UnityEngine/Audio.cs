@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: audio clips and sources (volume and play state, no sound).
+// Stand-in for the Unity engine: audio clips and sources (clip and volume only, no sound).
 namespace UnityEngine
 {
     public sealed class AudioClip : Object { }
@@ -7,10 +7,7 @@ namespace UnityEngine
     {
         [field: SerializeField] public AudioClip clip { get; set; }
         [field: SerializeField] public float volume { get; set; } = 1f;
-        public bool isPlaying { get; private set; }
 
-        public void Play() { isPlaying = clip != null; }
-        public void Stop() { isPlaying = false; }
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
+        public void Play() { }
     }
 }

@@ -19,8 +19,6 @@ namespace UnityEngine.Events
 
         protected Delegate[] Calls() { return m_Calls.ToArray(); }
 
-        public void RemoveAllListeners() { m_Calls.Clear(); }
-
         // For Object.Instantiate: a copy whose listeners on objects of the cloned hierarchy (or lambdas capturing them) point at the clones.
         internal UnityEventBase Clone(Func<Object, Object> remap)
         {

@@ -88,8 +88,6 @@ namespace UnityEngine
     public class Material : Object
     {
         internal Renderer m_Owner;
-        Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
-        Dictionary<string, float> m_Floats = new Dictionary<string, float>();
 
         public Material(Shader shader) { this.shader = shader; }
 
@@ -98,8 +96,6 @@ namespace UnityEngine
             name = source.name;
             shader = source.shader;
             mainTexture = source.mainTexture;
-            m_Colors = new Dictionary<string, Color>(source.m_Colors);
-            m_Floats = new Dictionary<string, float>(source.m_Floats);
         }
 
         public Shader shader { get; set; }
@@ -108,10 +104,8 @@ namespace UnityEngine
         // The stand-in's shaders have every property.
         public bool HasProperty(string name) { return shader != null; }
 
-        public void SetColor(string name, Color value) { m_Colors[name] = value; }
-        public Color GetColor(string name) { Color c; m_Colors.TryGetValue(name, out c); return c; }
-        public void SetFloat(string name, float value) { m_Floats[name] = value; }
-        public float GetFloat(string name) { float f; m_Floats.TryGetValue(name, out f); return f; }
+        public void SetColor(string name, Color value) { }
+        public void SetFloat(string name, float value) { }
     }
 
     public sealed class MaterialPropertyBlock
@@ -125,8 +119,6 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         static Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
-        static Dictionary<string, float> s_Floats = new Dictionary<string, float>();
-        static Dictionary<string, Vector4> s_Vectors = new Dictionary<string, Vector4>();
 
         public static Shader Find(string name)
         {
@@ -135,10 +127,8 @@ namespace UnityEngine
             return s;
         }
 
-        public static void SetGlobalFloat(string name, float value) { s_Floats[name] = value; }
-        public static float GetGlobalFloat(string name) { float f; s_Floats.TryGetValue(name, out f); return f; }
-        public static void SetGlobalVector(string name, Vector4 value) { s_Vectors[name] = value; }
-        public static Vector4 GetGlobalVector(string name) { Vector4 v; s_Vectors.TryGetValue(name, out v); return v; }
+        public static void SetGlobalFloat(string name, float value) { }
+        public static void SetGlobalVector(string name, Vector4 value) { }
     }
 
     public struct LOD

@@ -82,21 +82,18 @@ namespace UnityEngine.UI
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 
-        [SerializeField] float m_MinValue, m_MaxValue = 1f, m_Value;
+        [SerializeField] float m_Value;
 
         [field: SerializeField] public RectTransform fillRect { get; set; }
         [field: SerializeField] public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
-        public float minValue { get { return m_MinValue; } set { m_MinValue = value; this.value = m_Value; } }
-        public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; this.value = m_Value; } }
-
-        // Clamped to [minValue, maxValue]; onValueChanged fires when the value changes.
+        // Clamped to [0, 1]; onValueChanged fires when the value changes.
         public virtual float value
         {
             get { return m_Value; }
             set
             {
-                float v = Mathf.Clamp(value, m_MinValue, m_MaxValue);
+                float v = Mathf.Clamp01(value);
                 if (m_Value == v) return;
                 m_Value = v;
                 onValueChanged.Invoke(v);

@@ -29,10 +29,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        [SerializeField] float m_FillAmount = 1f;
-
         [field: SerializeField] public Sprite sprite { get; set; }
-        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
 
     public class RawImage : MaskableGraphic
