@@ -233,9 +233,13 @@ public class RoadTests : GameTest
     public void APoliceCarNearbyFinesAViolation()
     {
         EnterGame();
-        Police(20);
         int coins = Current.profileData.coins;
-        Assert.True(MGPoliceCar.ReportViolation(Truck.navigator, MGPoliceCar.ViolationType.SPEEDING));
+        // The truck goes too fast for its lane; the navigation watches it for 10 s, with no police car near yet.
+        Truck.GetComponent<Rigidbody>().velocity = Truck.transform.forward * 40f;
+        EngineHost.Run(10.5f);
+        Assert.Equal(coins, Current.profileData.coins);
+        Police(20);
+        EngineHost.Step();
         EngineHost.Step();
         Assert.Equal(coins - 500, Current.profileData.coins);
         SingleNotification note = Find<SingleNotification>();
