@@ -13,7 +13,6 @@ public class DealerSingleTruck : MonoBehaviour
 
     void Awake()
     {
-        toggle.onValueChanged.RemoveListener(ToggleChanged);
         toggle.onValueChanged.AddListener(ToggleChanged);
     }
 

@@ -15,7 +15,6 @@ public class GarageSingleTruck : MonoBehaviour
 
     void Awake()
     {
-        toggle.onValueChanged.RemoveListener(ToggleChanged);
         toggle.onValueChanged.AddListener(ToggleChanged);
     }
 

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 // Prefab layout: root = Trailer + Rigidbody; jointPoint = empty child at the kingpin; jointCollider = child with a
-// trigger BoxCollider around the kingpin (the hitch; a TrailerHitch is added to it on Awake). It connects when the
-// current truck's Vehicle.jointPoint GameObject (which carries a small non-trigger BoxCollider) enters it.
+// trigger BoxCollider around the kingpin (the hitch; its trigger messages reach the Rigidbody's object, this root).
+// It connects when the current truck's Vehicle.jointPoint GameObject (a small non-trigger BoxCollider) enters it.
 public class Trailer : MonoBehaviour
 {
     public GameObject jointPoint;
@@ -13,20 +13,12 @@ public class Trailer : MonoBehaviour
     public MeshRenderer cargoMesh;
     public GameObject[] lights = new GameObject[0];
 
-    void Awake()
-    {
-        if (jointCollider.GetComponent<TrailerHitch>() == null)
-        {
-            jointCollider.AddComponent<TrailerHitch>();
-        }
-    }
-
     void OnDisable()
     {
         TruckEvents.OnLightsChangedAction -= LightsChanged;
     }
 
-    public void HitchEntered(Collider other)
+    void OnTriggerEnter(Collider other)
     {
         Vehicle truck = GameController.Instance.currentTruck;
         if (!isConnected && truck != null && other.gameObject == truck.jointPoint && GameController.Instance.currentTrailer == gameObject)
@@ -66,13 +58,5 @@ public class Trailer : MonoBehaviour
         LightsChanged(Vehicle.LightsTypes.NONE);
         GetComponent<Rigidbody>().isKinematic = true;
         jointCollider.SetActive(true);
-    }
-}
-
-public class TrailerHitch : MonoBehaviour
-{
-    void OnTriggerEnter(Collider other)
-    {
-        GetComponentInParent<Trailer>().HitchEntered(other);
     }
 }

@@ -16,7 +16,6 @@ public class UIPerksItem : MonoBehaviour
     {
         if (upgradeButton != null)
         {
-            upgradeButton.onClick.RemoveListener(UpgradePerk);
             upgradeButton.onClick.AddListener(UpgradePerk);
         }
     }

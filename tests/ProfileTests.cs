@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Jalnovio;
 using UnityEngine;
@@ -12,17 +11,6 @@ using Xunit;
 
 public class ProfileTests : GameTest
 {
-    public ProfileTests()
-    {
-        RestartProfiles();
-    }
-
-    // Profiles keeps its list in a static, which a real restart of the game clears.
-    static void RestartProfiles()
-    {
-        typeof(Profiles).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-    }
-
     static string FilePath(params string[] parts)
     {
         return Path.Combine(new[] { Application.persistentDataPath }.Concat(parts).ToArray());
@@ -91,7 +79,6 @@ public class ProfileTests : GameTest
 
             EngineHost.Reset();
             EngineHost.PersistentDataPath = dir;
-            RestartProfiles();
             World.Register();
             SceneManager.LoadScene("Menu");
             EngineHost.Run(0.5f);
