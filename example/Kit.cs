@@ -29,7 +29,7 @@ public static class Kit
     }
 
     // AddComponent plus what the serializer gives a fresh component: empty strings, arrays, lists and [Serializable] objects
-    // (GameController's are set by the Menu builder; its profile stays null until one is chosen).
+    // (GameController's are set by the Menu builder).
     public static T Add<T>(GameObject g) where T : Component
     {
         T c = g.GetComponent<T>();

@@ -154,5 +154,8 @@ public static partial class World
         GarageTrigger gt = Add<GarageTrigger>(garage);
         gt.greenMarkers = new[] { Markers(garage, out white) };
         gt.whiteMarkers = white;
+        GameObject barrier = Go("ConcreteBarrier", root, GasStation + new Vector3(0, 0.5f, -10));
+        Box(barrier, new Vector3(6, 1, 1), false);
+        Add<CollisionTrigger>(barrier).type = CollisionTrigger.CollisionTypes.HARD;
     }
 }

@@ -81,6 +81,7 @@ public static partial class World
         c.citiesPair = new List<GameController.CitiesPairData>(CitiesPairs);
         c.cityDistancePairs = new List<GameController.CityDistancePair>(CityDistances);
         c.perksSO = new List<PerksObject>(Perks);
+        c.currentProfile = new Profile();
         c.currentSlot = new ProfileSlotData();
         c.selectedTruck = new TruckData();
         c.selectedPatternData = new ModData();
@@ -94,7 +95,9 @@ public static partial class World
         UIRestoreProfile restore = Panel<UIRestoreProfile>();
         restore.restorePointsContainer = List("RestorePoints", restore.transform);
         restore.restorePointPrefab = Item<RestorePointItem>("RestorePointItem", r => Ui<Button>("Restore", r.transform).onClick.AddListener(r.Restore));
-        Wire(Panel<ICloudPopup>());
+        ICloudPopup cloud = Wire(Panel<ICloudPopup>());
+        cloud.saveButton.onClick.AddListener(cloud.Save);
+        Ui<Button>("Load", cloud.transform).onClick.AddListener(cloud.Load);
         Settings();
         Wire(Panel<UICredits>());
     }
@@ -192,7 +195,7 @@ public static partial class World
 
     static UIProfile Profile()
     {
-        UIProfile profile = Panel<UIProfile>();
+        UIProfile profile = Panel<UIProfile>("Profile");
         profile.items = List("Perks", profile.transform);
         profile.perkPrefab = Item<UIPerksItem>("PerkItem", p =>
         {

@@ -63,8 +63,8 @@ public static partial class World
         }
         Trailers = new List<TrailerObject>();
         Products = new List<ProductObject>();
-        string[] products = { "Gravel", "Glass" };
-        for (int i = 0; i < 2; i++)
+        string[] products = { "Gravel", "Glass", "Pallets" };
+        for (int i = 0; i < 3; i++)
         {
             TrailerObject tr = Asset<TrailerObject>("Trailer" + (i + 1));
             tr.prefabName = tr.name;
@@ -76,7 +76,7 @@ public static partial class World
             p.cargoSkinName = string.Empty;
             p.cargoMaterialName = string.Empty;
             p.trailerIconName = products[i].ToLower() + "_trailer";
-            p.productType = new[] { ProductTypes[i] };
+            p.productType = i < 2 ? new[] { ProductTypes[i] } : new ProductTypeObject[0];
             p.trailer = tr;
             Products.Add(p);
         }
@@ -140,9 +140,9 @@ public static partial class World
         }
         Env.missionUnlockers = new[] { Tutorials.Find(t => t.id == "finish") };
 
-        Env.tutorialMission = Job(0, 1, 0, 40, 200);
+        Env.tutorialMission = Job(0, 1, 2, 40, 200);
         Env.tutorialMission.isTutorial = true;
-        Env.firstMission = Job(0, 1, 0, 40, 200);
+        Env.firstMission = Job(0, 1, 2, 40, 200);
         Env.firstMission.isTutorial = true;
         Env.firstMission.truckId = 0;
 
@@ -180,6 +180,7 @@ public static partial class World
         m.distance = CitiesPairs.Find(p => (p.missionPoint1 == m.missionPoint && p.missionPoint2 == m.destination) || (p.missionPoint2 == m.missionPoint && p.missionPoint1 == m.destination)).distance;
         m.profit = m.distance * profitPerKm;
         m.expiresAt = int.MaxValue / 2;
+        m.missionDriveTime = Env.timeOffset;
         m.deliveryAt = Env.timeOffset + minutes;
         m.trailerPosition = m.missionPoint.trailerSpawnPosition;
         m.trailerRotation = m.missionPoint.trailerSpawnRotation;
@@ -216,7 +217,7 @@ public static partial class World
         pattern.material = "pattern1";
         pattern.cantBeUnEquip = true;
         pattern.baseColors = new List<Color> { Color.red, new Color(1, 1, 1, 1), new Color(0.5f, 0.5f, 0.5f, 1) };
-        ModificationsObject pattern2 = Mod(patterns, "Pattern2", 1, 2000, 5);
+        ModificationsObject pattern2 = Mod(patterns, "Pattern2", 3, 2000, 5);
         pattern2.needMaterial = true;
         pattern2.material = "pattern2";
         pattern2.baseColors = new List<Color> { new Color(0, 0, 1, 1), new Color(1, 0.92f, 0.016f, 1) };

@@ -194,7 +194,7 @@ public static class MGFile
         {
             w.WriteStringValue(asset.name);
         }
-        else if (asset is ScriptableObject && ReferenceEquals(FindAsset(asset.GetType().Name, asset.name), asset))
+        else if (asset is ScriptableObject)
         {
             w.WriteStartObject();
             w.WriteString("type", asset.GetType().Name);

@@ -248,7 +248,7 @@ public class UIDealer : AnimatedPanel
                     modData.use = true;
                     if (modData.modObject != null && modData.modObject.type.modTypeName == ModificationsTypeObject.modTypeNames.Patterns)
                     {
-                        modData.colors = modData.modObject.baseColors;
+                        modData.colors = new List<Color>(modData.modObject.baseColors);
                     }
 
                     newTruck.mods.Add(modData);

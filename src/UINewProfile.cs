@@ -67,7 +67,7 @@ public class UINewProfile : Panel, IValidator {
             profile.trucks.Add(truckData);
 
             if (GameController.Instance.environmentConfiguration.firstMission.trailer != null) {
-                profile.currentMission = GameController.Instance.environmentConfiguration.firstMission;
+                profile.currentMission = GameController.Instance.environmentConfiguration.firstMission.Clone();
             }
 
             foreach (ModificationsTypeObject type in truckData.truckObject.modifications) {

@@ -171,7 +171,7 @@ public class UIWorkshop : AnimatedPanel
 					garage.selectedPatternData = modOn;
 					if (garage.selectedPatternData.colors.Count == 0)
 					{
-						garage.selectedPatternData.colors = modOn.modObject.baseColors;
+						garage.selectedPatternData.colors = new List<Color>(modOn.modObject.baseColors);
 					}
 					materialTmp = Resources.Load("TruckMaterials/" + garage.selectedPatternData.modObject.material) as Material;
 

@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using Jalnovio;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -100,6 +102,7 @@ public class GarageTests : GameTest
         Assert.Equal(450, bought.engine);
         Assert.Equal(new[] { "Pattern1", "Color1", "Color2", "Color3", "Engine1" }, bought.mods.Select(m => m.modObject.modificationName));
         Assert.Equal(World.Truck2.modifications[0].modifications[0].baseColors, bought.mods[0].colors);
+        Assert.NotSame(World.Truck2.modifications[0].modifications[0].baseColors, bought.mods[0].colors);
         Assert.Equal(2, Saved().trucks.Count);
         Assert.False(dealer.gameObject.activeSelf);
         Assert.Empty(EngineHost.Errors);
@@ -135,6 +138,23 @@ public class GarageTests : GameTest
         Assert.Equal(300, Current.trucks[0].engine);
         Assert.False(Current.trucks[0].mods.Last().use);
         Assert.Equal(5000, Current.profileData.coins);
+
+        // Equipped again and restored from the newest backup, the bought mod is there and the garage and the game open with it.
+        rows[1].toggle.isOn = true;
+        w.BuyUnlockEquip();
+        SceneManager.LoadScene("Menu");
+        EngineHost.Run(0.5f);
+        UIRestoreProfile restore = Panel<UIRestoreProfile>();
+        PanelsManager.Instance.Open(restore, new Dictionary<string, object> { { "slotId", Current.profileID } });
+        restore.restorePointsContainer.GetComponentsInChildren<RestorePointItem>()[0].Restore();
+        ModData bought = Current.trucks[0].mods.Last();
+        Assert.Same(World.Truck1.modifications[2].modifications[1], bought.modObject);
+        Assert.True(bought.use);
+        SceneManager.LoadScene("PreGarage");
+        EngineHost.Run(1f);
+        Panel<UIGarage>().SetSelectedTruck();
+        EngineHost.Run(3f);
+        Assert.Contains(Game.currentTruck.GetComponentsInChildren<ModificationPrefab>(), m => m.mod.modificationName == "Engine2");
         Assert.Empty(EngineHost.Errors);
     }
 
@@ -159,6 +179,15 @@ public class GarageTests : GameTest
         Assert.Equal(green, pattern.colors[1]);
         Assert.Equal(Color.red, pattern.colors[0]);
         Assert.Equal(green, Saved().trucks[0].mods.First(m => m.modObject.modificationName == "Pattern1").colors[1]);
+
+        // Another company's new truck starts in the pattern's own colours; the painted one keeps its paint.
+        Profile painted = Current;
+        SceneManager.LoadScene("Menu");
+        EngineHost.Run(0.5f);
+        NewProfile("Second Co");
+        Panel<UIGarage>().truckModel.GetComponentInChildren<ModelMaterialTag>().GetComponent<MeshRenderer>().GetPropertyBlock(block);
+        Assert.Equal(new Color(1, 1, 1, 1), block.GetColor("_Color1"));
+        Assert.Equal(green, painted.trucks[0].mods.First(m => m.modObject.modificationName == "Pattern1").colors[1]);
         Assert.Empty(EngineHost.Errors);
     }
 
@@ -259,11 +288,15 @@ public class GarageTests : GameTest
         rows[0].toggle.isOn = true;
         Assert.Contains("-100", Panel<UIGarage>().engine.text);
 
-        World.Truck1.modifications[0].modifications[1].level = 3;
         rows = ModRows(w, "Patterns");
         rows[1].toggle.isOn = true;
         Assert.True(w.unlock.gameObject.activeSelf);
         Assert.Equal("level 3 required", w.unlockLevelText.text);
+        Current.profileData.stars = 4;
+        w.BuyUnlockEquip();
+        Assert.DoesNotContain(Current.trucks[0].mods, m => m.modObject.modificationName == "Pattern2");
+        Assert.Equal(4, Current.profileData.stars);
+        Current.profileData.stars = 5;
         w.BuyUnlockEquip();
         Assert.Equal(0, Current.profileData.stars);
         Assert.Equal(6000, Current.profileData.coins);
