@@ -28,8 +28,7 @@ public static class Kit
         return g;
     }
 
-    // AddComponent plus what the serializer gives a fresh component: empty strings, arrays, lists and [Serializable] objects
-    // (GameController's are set by the Menu builder).
+    // AddComponent plus what the serializer gives a fresh component: empty strings, arrays, lists and [Serializable] objects.
     public static T Add<T>(GameObject g) where T : Component
     {
         T c = g.GetComponent<T>();
@@ -82,7 +81,7 @@ public static class Kit
         if (ft == typeof(string)) return string.Empty;
         if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
         if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
-        if (ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft.Assembly != typeof(object).Assembly && ft.GetConstructor(Type.EmptyTypes) != null && parent.GetComponent<GameController>() == null)
+        if (ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft.Assembly != typeof(object).Assembly && ft.GetConstructor(Type.EmptyTypes) != null)
         {
             return Activator.CreateInstance(ft);
         }

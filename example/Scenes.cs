@@ -81,10 +81,6 @@ public static partial class World
         c.citiesPair = new List<GameController.CitiesPairData>(CitiesPairs);
         c.cityDistancePairs = new List<GameController.CityDistancePair>(CityDistances);
         c.perksSO = new List<PerksObject>(Perks);
-        c.currentProfile = new Profile();
-        c.currentSlot = new ProfileSlotData();
-        c.selectedTruck = new TruckData();
-        c.selectedPatternData = new ModData();
         c.LongHaulPerkDistance = 140;
         Add<MenuLoader>(Go("MenuLoader"));
         Add<AssistantsUpdate>(Go("AssistantsUpdate"));

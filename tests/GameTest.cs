@@ -36,6 +36,12 @@ public abstract class GameTest : IDisposable
         return UnityEngine.Object.FindObjectOfType<T>();
     }
 
+    protected static void BackToMenu()
+    {
+        SceneManager.LoadScene("Menu");
+        EngineHost.Run(0.5f);
+    }
+
     // A new profile from the menu; the garage scene is loaded.
     protected static Profile NewProfile(string company = "Test Trucking")
     {

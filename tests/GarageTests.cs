@@ -142,8 +142,7 @@ public class GarageTests : GameTest
         // Equipped again and restored from the newest backup, the bought mod is there and the garage and the game open with it.
         rows[1].toggle.isOn = true;
         w.BuyUnlockEquip();
-        SceneManager.LoadScene("Menu");
-        EngineHost.Run(0.5f);
+        BackToMenu();
         UIRestoreProfile restore = Panel<UIRestoreProfile>();
         PanelsManager.Instance.Open(restore, new Dictionary<string, object> { { "slotId", Current.profileID } });
         restore.restorePointsContainer.GetComponentsInChildren<RestorePointItem>()[0].Restore();
@@ -182,8 +181,7 @@ public class GarageTests : GameTest
 
         // Another company's new truck starts in the pattern's own colours; the painted one keeps its paint.
         Profile painted = Current;
-        SceneManager.LoadScene("Menu");
-        EngineHost.Run(0.5f);
+        BackToMenu();
         NewProfile("Second Co");
         Panel<UIGarage>().truckModel.GetComponentInChildren<ModelMaterialTag>().GetComponent<MeshRenderer>().GetPropertyBlock(block);
         Assert.Equal(new Color(1, 1, 1, 1), block.GetColor("_Color1"));

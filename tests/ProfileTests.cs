@@ -16,10 +16,18 @@ public class ProfileTests : GameTest
         return Path.Combine(new[] { Application.persistentDataPath }.Concat(parts).ToArray());
     }
 
-    static void BackToMenu()
+    // The game started anew, on the given data folder or on a fresh one.
+    static void Restart(string dataPath = null)
     {
+        EngineHost.Reset();
+        if (dataPath != null)
+        {
+            EngineHost.PersistentDataPath = dataPath;
+        }
+        World.Register();
         SceneManager.LoadScene("Menu");
         EngineHost.Run(0.5f);
+        Profiles.GetInstance().Reinit();
     }
 
     [Fact]
@@ -90,12 +98,7 @@ public class ProfileTests : GameTest
             p.trucks[0].mods.Add(new ModData { modObject = (ModificationsObject)World.Truck1.modifications[2].modifications[1].Clone(), use = true }); // as the workshop sells it
             Profiles.GetInstance().SaveProfile(p, Profiles.SaveType.USERSAVE);
 
-            EngineHost.Reset();
-            EngineHost.PersistentDataPath = dir;
-            World.Register();
-            SceneManager.LoadScene("Menu");
-            EngineHost.Run(0.5f);
-            Profiles.GetInstance().Reinit();
+            Restart(dir);
             Profile r = Profiles.GetInstance().GetProfileByID(p.profileID);
 
             Assert.NotNull(r);
@@ -196,11 +199,7 @@ public class ProfileTests : GameTest
 
         // A fresh install with the same cloud: the popup opens with no company chosen and loads the cloud save.
         Dictionary<string, byte[]> cloud = Directory.GetFiles(MGFile.CloudPath).ToDictionary(Path.GetFileName, File.ReadAllBytes);
-        EngineHost.Reset();
-        Profiles.GetInstance().Reinit();
-        World.Register();
-        SceneManager.LoadScene("Menu");
-        EngineHost.Run(0.5f);
+        Restart();
         foreach (KeyValuePair<string, byte[]> file in cloud)
         {
             MGFile.WriteFile(Path.Combine(MGFile.CloudPath, file.Key), file.Value);
