@@ -132,6 +132,10 @@ public class MGAlgorithm
 		{
 			currData.GetPathRecursively (outputPathList);
 		}
+		else if (returnBestPath && checkedData.Count > 0)
+		{
+			checkedData.OrderBy (data => data.distFromTarget).First ().GetPathRecursively (outputPathList);
+		}
 	}
 
 	// MARCHING CLUSTERING
@@ -271,7 +275,7 @@ public class MGAlgorithm
 				}
 			}
 
-			if (point.ClusterId == (int)ClusterIds.UNCLASSIFIED)
+			if (point.ClusterId == (int)ClusterIds.UNCLASSIFIED || point.ClusterId == (int)ClusterIds.NOISE)
 			{
 				point.ClusterId = c;
 			}

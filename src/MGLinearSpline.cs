@@ -208,6 +208,9 @@ public class MGLinearSpline
 
     public float GetProjectionLaneDistance(Vector3 projectedPos, float accuracy = 10f)
     {
+        if (mControlPoints.Count == 0)
+            return 0;
+
         int closestPointIndex = 0;
         float dist = Vector3.Distance(projectedPos, mControlPoints[0].position);
 

@@ -173,7 +173,8 @@ public class MGNavigation : MonoBehaviour {
 		instance.currentCoroutine = instance.WaitForDataCoroutine(instance.vecLine);
 		instance.StartCoroutine(instance.currentCoroutine);
 		
-		pathfindingThread = new Thread(() => { try { instance.Compute(); } catch (Exception e) { Debug.LogError(e); } }) { IsBackground = true };
+		MGNavigation navigation = instance;
+		pathfindingThread = new Thread(() => { try { navigation.Compute(); } catch (Exception e) { Debug.LogError(e); navigation.isComputing = false; } }) { IsBackground = true };
 		pathfindingThread.Start();
 	}
 
@@ -447,7 +448,7 @@ public class MGNavigation : MonoBehaviour {
 	}
 	
 	// Util function that returns transform of a resting vehicle given some parameter
-	static MGLinearSpline GetResetTransformValues(Vector3 oldPos, Vector3 direction, float laneDist, out Vector3 newPos, out Quaternion newRot)
+	static MGLinearSpline GetResetTransformValues(Vector3 oldPos, Vector3 direction, ref float laneDist, out Vector3 newPos, out Quaternion newRot)
 	{
 		// clamp lane position to prevent corner cases
 		laneDist = Mathf.Min(laneDist, instance.mCurrentLane.linearSpline.Length-15);
@@ -489,7 +490,7 @@ public class MGNavigation : MonoBehaviour {
 		MGLinearSpline spline;
 		Vector3 newPos;
 		Quaternion newRot;
-		spline = GetResetTransformValues(oldPos, vehicle.transform.forward, laneDist, out newPos, out newRot);
+		spline = GetResetTransformValues(oldPos, vehicle.transform.forward, ref laneDist, out newPos, out newRot);
 		
 		Vector3 tangent = spline.GetTangentByDistance(laneDist);
 		
@@ -647,7 +648,8 @@ public class MGNavigation : MonoBehaviour {
 		MGAiLane newLane = GetClosestLaneByProjection(truckData.position, instance.mLanes, out dist, true, true);
 		instance.mCurrentLane = newLane;
 
-		MGLinearSpline spline= GetResetTransformValues(pos, tangent, dist, out newPos, out newRot);
+		MGLinearSpline spline= GetResetTransformValues(pos, tangent, ref dist, out newPos, out newRot);
+		instance.mCurrentLane = originalLane;
 		truckData.position = newPos;
 		truckData.rotation = newRot;
 	}

@@ -69,7 +69,7 @@ public class MGStreamManager : MonoBehaviour
         {
             if (nearBy != null)
             {
-                if (nearBy.Length == 0)
+                if (nearBy.Length > 0)
                 {
                     for (int i = 0; i < nearBy.Length; i++)
                     {
@@ -136,7 +136,7 @@ public class MGStreamManager : MonoBehaviour
     
     public void UnloadAssets(bool checkTime = false)
     {
-        if(updateCounter>180 || !checkTime)
+        if(updateCounter>updatesToUnload || !checkTime)
         {
             UnloadAssets();
         }
@@ -270,9 +270,9 @@ public class MGStreamManager : MonoBehaviour
                             foreach (RoadNearStreamScene nrs in rs.nearBy)
                             {
                                 loadedNearScenes.Remove(nrs);
-                                loadedScenes[nrs.key]--;
                                 if (loadedScenes.ContainsKey(nrs.key))
                                 {
+                                    loadedScenes[nrs.key]--;
                                     if (loadedScenes[nrs.key] <= 0)
                                     {
                                         nrs.isLoading = false;

@@ -261,6 +261,7 @@ public class WorldTests : GameTest
         Assert.Equal(Vector3.forward, s.GetTangentByDistance(35));
         Assert.Equal(new Vector3(30, 0, 0), s.GetClosestPoint(new Vector3(26, 0, 3)));
         Assert.Equal(20f, s.GetProjectionLaneDistance(new Vector3(20, 0, -4), 0.05f), 0);
+        Assert.Equal(0f, new MGLinearSpline((FluffyUnderware.Curvy.CurvySpline)null).GetProjectionLaneDistance(new Vector3(20, 0, -4)));
 
         // clustering: two groups apart, the DBSCAN point with too few neighbours is noise
         var items = new[] { 0f, 2f, 4f, 100f, 103f, 300f }.Select(x => new MGAlgorithm.DatasetItem<int>(new Vector3(x, 0, 0), (int)x, null)).ToList();
@@ -271,6 +272,9 @@ public class WorldTests : GameTest
         Assert.Equal(2, dbscan.Count);
         Assert.Equal(new[] { 0, 2, 4 }, dbscan[0]);
         Assert.Equal(new[] { 100, 103 }, dbscan[1]);
+        // a border point first found as noise joins the cluster of the core point next to it
+        var border = new[] { 0f, 4f, 8f }.Select(x => new MGAlgorithm.DatasetItem<int>(new Vector3(x, 0, 0), (int)x, null)).ToArray();
+        Assert.Equal(new[] { 0, 4, 8 }, MGAlgorithm.DBScanClustering(border, 5f, 3).Single().Select(i => i.Object).OrderBy(i => i));
 
         // shortest path over the road scene's lanes; a dead end gives the best path when asked, nothing otherwise
         SceneManager.LoadSceneAsync(World.RoadScene, LoadSceneMode.Additive);
