@@ -65,7 +65,7 @@ public class AssistantData
     public void FreeTruck()  {
         TruckData td = Singleton<GameController>.Instance.currentProfile.trucks[truckId];
         if (td != null) {
-            if (job != null) {
+            if (job != null && job.destination != null) {
                 td.position = job.destination.trailerSpawnPosition;
                 td.rotation = job.destination.trailerSpawnRotation;
             }

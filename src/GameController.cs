@@ -204,7 +204,7 @@ public class GameController : Singleton<GameController>{
 
     public void RepaintTruck(){
         List<Color> colorsChannels = new List<Color>();
-        colorsChannels = selectedPatternData.colors;
+        colorsChannels = selectedPatternData != null ? selectedPatternData.colors : colorsChannels;
 
         ModelMaterialTag [] MMTGo = currentTruck.GetComponentsInChildren<ModelMaterialTag>();
 
@@ -351,8 +351,6 @@ public class GameController : Singleton<GameController>{
     }
 
     private GameObject DeleteModsFromTruckPrefab(GameObject truck){
-        GameObject truckTemp = new GameObject();
-
         ModificationPrefab[] pref = truck.GetComponentsInChildren<ModificationPrefab>();
         Material materialTmp=null;
         foreach(ModificationsTypeObject modTypeObject in currentProfile.trucks[currentProfile.profileData.currentTruck].truckObject.modifications ){
@@ -520,7 +518,7 @@ public class GameController : Singleton<GameController>{
 
         MeshRenderer[] mr = truck.GetComponentsInChildren<MeshRenderer>(false);
         for (int i = 0; i < mr.Length; i++) {
-            Recolour(mr[i], selectedPatternData.colors);
+            Recolour(mr[i], selectedPatternData != null ? selectedPatternData.colors : new List<Color>());
         }
     }
 

@@ -126,7 +126,16 @@ public static class MGFile
             return;
         }
         Type type = value.GetType();
-        if (value is string || value is char || type.IsEnum)
+        if (declared == typeof(object) && (type.IsPrimitive || type.IsEnum || value is decimal))
+        {
+            // a plain value in a slot declared as object keeps its type beside it
+            w.WriteStartObject();
+            w.WriteString("$type", type.AssemblyQualifiedName);
+            w.WritePropertyName("$value");
+            Write(w, value, type);
+            w.WriteEndObject();
+        }
+        else if (value is string || value is char || type.IsEnum)
         {
             w.WriteStringValue(value.ToString());
         }
@@ -214,6 +223,16 @@ public static class MGFile
         {
             return null;
         }
+        JsonElement typeName;
+        if (type == typeof(object) && e.ValueKind == JsonValueKind.Object && e.TryGetProperty("$type", out typeName))
+        {
+            type = Type.GetType(typeName.GetString()) ?? type;
+            JsonElement boxed;
+            if (e.TryGetProperty("$value", out boxed))
+            {
+                return Read(boxed, type);
+            }
+        }
         if (type == typeof(string) || type == typeof(object))
         {
             return e.ValueKind == JsonValueKind.String ? e.GetString() : e.GetRawText();
@@ -265,7 +284,6 @@ public static class MGFile
             }
             return list;
         }
-        JsonElement typeName;
         if (e.TryGetProperty("$type", out typeName))
         {
             type = Type.GetType(typeName.GetString()) ?? type;

@@ -129,6 +129,7 @@ public class Profiles
 			{
 				Profiles.OnGameSaveError(ex.Message);
 			}
+			return false;
 		}
 		return true;
 	}
@@ -212,6 +213,8 @@ public class Profiles
 	public void DeleteProfile(Profile profile)
 	{
 		MGFile.EasyDelete(profile.profileID);
+		this.profiles.Remove(profile.profileID);
+		PlayerPrefs.SetString("profilesIDs", string.Join(" ", this.GetProfilesID()));
 	}
 
 	public static string GenerateProfileID(int length)

@@ -30,7 +30,7 @@ public class RainParticleCulling : MonoBehaviour
 		if (exteriorPartSystem != null){
 			defaultLayer = exteriorPartSystem.gameObject.layer;
 		} else {
-			defaultLayer = LayerMask.NameToLayer("default");
+			defaultLayer = LayerMask.NameToLayer("Default");
 		}
 		AssignTruckRigibody();
 		invisibleLayer = LayerMask.NameToLayer (invisibleLayerName);
@@ -78,7 +78,7 @@ public class RainParticleCulling : MonoBehaviour
 		bool tunnel = Physics.Raycast (raycastPos, Vector3.up, 10f, mask.value, QueryTriggerInteraction.Ignore);
 
 		if (tunnel){
-			if (currentPartSystem.gameObject.layer != invisibleLayer) {
+			if (currentPartSystem != null && currentPartSystem.gameObject.layer != invisibleLayer) {
 				currentPartSystem.gameObject.layer = invisibleLayer;
 			}
 			if (rainCam != null){
@@ -88,7 +88,7 @@ public class RainParticleCulling : MonoBehaviour
 				manager.pausedMaterialChanged.Add(windshieldMaterial);
 			}
 		} else {
-			if (currentPartSystem.gameObject.layer == invisibleLayer) {
+			if (currentPartSystem != null && currentPartSystem.gameObject.layer == invisibleLayer) {
 				currentPartSystem.gameObject.layer = defaultLayer;
 			}
 			if (rainCam != null){

@@ -5,7 +5,7 @@ using Jalnovio;
 public class TruckAngle : MonoBehaviour {
 
 	[RangeAttribute(0, 80)]
-	public float downHillAngle;
+	public float downHillAngle = .5f;
 
 	[Header("Lock Angle")]
 	[RangeAttribute(0, 80)]
@@ -55,7 +55,7 @@ public class TruckAngle : MonoBehaviour {
 		drivetrain.autoClutch = wasClutch;
 		drivetrain.autoReverse = wasAutoReverse;
 	}
-	static float t = 0;
+	float t = 0;
 	void Update()
 	{
         Vector3 vec = new Vector3(transform.forward.x, 0f, transform.forward.z);
@@ -80,7 +80,7 @@ public class TruckAngle : MonoBehaviour {
 			}
 			drivetrain.carController.downHill = false;
 		}
-		else if ( angle < (-.5f) ) {
+		else if ( angle < -downHillAngle ) {
 			if (active && !drivetrain.engaging && once) {
 				wasAutomatic = drivetrain.automatic;
 				wasClutch = drivetrain.autoClutch;
@@ -90,6 +90,7 @@ public class TruckAngle : MonoBehaviour {
 					transform.GetComponent<MobileCarController> ().unsetThrottle ();
 				}
 				drivetrain.carController.maxSpeed = drivetrain.carController.unlockedMaxSpeed;
+				t = 0;
                 drivetrain.carController.downHill = true;
 				once = false;
 			}

@@ -58,7 +58,7 @@ public class TruckData : GameObjectData
     {
         get
         {
-            m_image = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100);
+            if (m_image == null || m_image.texture != texture) m_image = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100);
             return m_image;
         }
     }

@@ -296,17 +296,14 @@ public class Vehicle : MonoBehaviour {
 		case LightsTypes.NONE:
 			lightsType = LightsTypes.LOW_BEAM;
 			Shader.SetGlobalFloat ("_LightsOn", 0.4f);
-			lights = 1;
 			break;
 		case LightsTypes.LOW_BEAM:
 			lightsType = LightsTypes.HIGH_BEAM;
 			Shader.SetGlobalFloat ("_LightsOn", 1.0f);
-			lights = 2;
 			break;
 		case LightsTypes.HIGH_BEAM:
 			lightsType = LightsTypes.NONE;
 			Shader.SetGlobalFloat ("_LightsOn", 0.0f);
-			lights = 0;
 			break;
 		default:
 			break;

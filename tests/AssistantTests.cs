@@ -171,6 +171,13 @@ public class AssistantTests : GameTest
         Assert.Equal(AssistantData.AssistantStatus.FREE, a.status);
         Assert.Equal(coins + AssistantsUpdate.Instance.GetAssistantProfit(a, job), p.profileData.coins);
         Assert.True(p.trucks[1].isAvailable);
+        // one whose job has no destination frees its truck where it stands
+        p.trucks[1].isAvailable = false;
+        AssistantData empty = new AssistantData { assistantId = 2, truckId = 1, status = AssistantData.AssistantStatus.ON_TOUR, availabilityTime = Now - 1 };
+        p.assistants.Add(empty);
+        EngineHost.Run(5.5f);
+        Assert.True(p.trucks[1].isAvailable);
+        Assert.Equal(AssistantData.AssistantStatus.FREE, empty.status);
         Assert.Empty(EngineHost.Errors);
     }
 }

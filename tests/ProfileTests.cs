@@ -120,6 +120,11 @@ public class ProfileTests : GameTest
             Assert.True(truck.mods[5].use);
             Assert.Same(World.MissionPoints[0], r.currentMission.missionPoint);
             Assert.Same(World.Products[2], r.currentMission.product);
+            // a number or an object in a slot declared as object comes back as itself
+            Type boxes = typeof(Dictionary<string, object>);
+            Dictionary<string, object> boxed = (Dictionary<string, object>)MGFile.FromJson(MGFile.ToJson(new Dictionary<string, object> { { "coins", 5 }, { "truck", truck } }, boxes), boxes);
+            Assert.Equal(5, boxed["coins"]);
+            Assert.Equal(300f, Assert.IsType<TruckData>(boxed["truck"]).engine);
             Assert.Empty(EngineHost.Errors);
         }
         finally
@@ -127,6 +132,19 @@ public class ProfileTests : GameTest
             EngineHost.Reset();
             Directory.Delete(dir, true);
         }
+    }
+
+    [Fact]
+    public void ADeletedProfileStaysGoneAfterTheNextSaveAndARestart()
+    {
+        Profile first = NewProfile("First Co");
+        BackToMenu();
+        Profile second = NewProfile("Second Co");
+        Profiles.GetInstance().DeleteProfile(first);
+        Assert.Equal(second.profileID, PlayerPrefs.GetString("profilesIDs"));
+        Profiles.GetInstance().SaveProfile(second, Profiles.SaveType.USERSAVE);
+        Profiles.GetInstance().Reinit();
+        Assert.Equal(new[] { second.profileID }, Profiles.GetInstance().GetProfilesID());
     }
 
     [Fact]

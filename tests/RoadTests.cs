@@ -76,6 +76,13 @@ public class RoadTests : GameTest
         Assert.Same(Game.currentTrailer, Truck.currentTrailer);
         Assert.True(Game.currentTrailer.GetComponent<Trailer>().isConnected);
         Clean();
+
+        // A truck with no pattern equipped spawns too.
+        TruckData.mods[0].use = false;
+        Game.selectedPatternData = null;
+        Game.InstantiateTruck();
+        Assert.Null(Game.selectedPatternData);
+        Clean();
     }
 
     [Fact]
@@ -282,6 +289,17 @@ public class RoadTests : GameTest
         EngineHost.Step();
         Assert.Equal(Truck.carCtrl.unlockedMaxSpeed, Truck.carCtrl.maxSpeed);
         Assert.True(Truck.carCtrl.downHill);
+        // Back on the flat at 120 km/h the limit ramps down to the truck's own; a second descent ramps again from 120.
+        Truck.GetComponent<Rigidbody>().velocity = Truck.transform.forward * (120 / 3.6f);
+        Truck.transform.rotation = Quaternion.identity;
+        EngineHost.Run(10f);
+        Assert.Equal(Truck.carCtrl.maxSpeedOrig, Truck.carCtrl.maxSpeed, 3);
+        Truck.transform.rotation = Quaternion.Euler(15, 0, 0);
+        EngineHost.Step();
+        Truck.transform.rotation = Quaternion.identity;
+        EngineHost.Step();
+        Assert.True(Truck.carCtrl.maxSpeed > 115f);
+        Truck.GetComponent<Rigidbody>().velocity = Vector3.zero;
 
         Truck.transform.rotation = Quaternion.identity;
         EngineHost.Step();
@@ -338,6 +356,8 @@ public class RoadTests : GameTest
             fines.Add(coins - Current.profileData.coins);
         }
         Assert.Equal(new[] { 400, 560, 1200 }, fines);
+        Assert.Equal(100, Truck.lights);
+        Truck.SwitchLights();
         Assert.Equal(100, Truck.lights);
         Clean();
     }

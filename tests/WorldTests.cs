@@ -187,11 +187,14 @@ public class WorldTests : GameTest
         Assert.True(clear.IsFinished());
         Assert.Equal(WeatherEffect.WeatherPhase.BEGIN, rain.GetCurrentPhase());
         Assert.InRange(rain.beginingPercent, 0.01f, 0.99f);
+        Assert.Equal(5 * (1 - rain.beginingPercent) + 20, rain.GetRemainingTime(), 3);
         Assert.Same(rain.soundToLoop, weather.sceneAudioSource.clip);
         Assert.Null(GameObject.Find("RainParticles(Clone)"));
         EngineHost.Run(5f);
         Assert.Equal(WeatherEffect.WeatherPhase.ITERATION, rain.GetCurrentPhase());
         Assert.NotNull(GameObject.Find("RainParticles(Clone)"));
+        Assert.InRange(rain.GetRemainingTime(), 15f, 20f);
+        new GameObject("RainCulling").AddComponent<RainParticleCulling>(); // no particle systems assigned
         EngineHost.Run(20f);
         Assert.True(rain.IsFinished() || rain.GetCurrentPhase() == WeatherEffect.WeatherPhase.BEGIN);
         Assert.False(clear.IsFinished());

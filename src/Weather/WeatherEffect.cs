@@ -199,15 +199,17 @@ namespace Weather
 		public bool CanStartInCurrentTime(int minutes)
 		{
 			int dayTime = minutes % 1440; // day time in minutes
+			if (availableTimeSpanStart > availableTimeSpanEnd) // the window crosses midnight
+				return dayTime >= (int)availableTimeSpanStart || dayTime <= (int)availableTimeSpanEnd;
 			return dayTime >= (int)availableTimeSpanStart && dayTime <= (int)availableTimeSpanEnd;
 		}
 
 		public float GetRemainingTime()
 		{
-			if (beginingLength < 1)
-				return _timer + beginingLength*(1-beginingLength);
+			if (!_hasBegun)
+				return beginingLength - _currentPhaseTimer + iterationLength;
 			else
-				return iterationLength - _timer;
+				return iterationLength - _currentPhaseTimer;
 		}
 	
 		public void Iterate(float deltaTime)
