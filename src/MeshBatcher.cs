@@ -31,7 +31,7 @@ public class MeshBatcher
                 Mesh mesh = meshFilters[i].sharedMesh;
                 _renderer = meshFilters[i].GetComponent<MeshRenderer>();
                 material = _renderer.sharedMaterial;
-                string lodLevel = meshFilters[i].name.Substring(mesh.name.Length - 1, 1);
+                string lodLevel = mesh.name.Substring(mesh.name.Length - 1, 1);
                 int parsedLod = 0;
 
                 CombineInstance ci = new CombineInstance();

@@ -44,7 +44,7 @@ public class MissionDetails : MonoBehaviour
 			else
 			{
 				timeLabel.text = "Expires in";
-				timeLeft = 0;
+				timeLeft = profile.currentMission.expiresAt - profile.profileData.totalMinutes - timeOffset;
 			}
 			time.text = ToTimeString(timeLeft);
 		}

@@ -67,7 +67,7 @@ public class POIUpdate : MonoBehaviour
         {
             iconFilter++;
 
-            if ((int)iconFilter == iconFilterLength)
+            if ((int)iconFilter >= iconFilterLength)
             {
                 iconFilter = IconFilter.All;
             }

@@ -13,6 +13,8 @@ public class Snapshot : Panel
 
     public GameObject HUD;
 
+    private Sprite snapshotSprite;
+
     public override void Open(Dictionary<string, object> panelParams = null)
     {
         base.Open(panelParams);
@@ -49,8 +51,14 @@ public class Snapshot : Panel
 
     public void TakeSnapshot()
     {
+        if (snapshotSprite != null)
+        {
+            Destroy(snapshotSprite.texture);
+            Destroy(snapshotSprite);
+        }
         Texture2D snapShot = TakeFacebookSnapshot();
-        cardGO.GetComponent<Image>().sprite = Sprite.Create(snapShot, new Rect(0, 0, snapShot.width, snapShot.height), new Vector2(0.5f, 0.5f), 100);
+        snapshotSprite = Sprite.Create(snapShot, new Rect(0, 0, snapShot.width, snapShot.height), new Vector2(0.5f, 0.5f), 100);
+        cardGO.GetComponent<Image>().sprite = snapshotSprite;
 
         SnapshotPreview.SetActive(true);
     }

@@ -198,7 +198,7 @@ public class UIMissionCompleted : Jalnovio.Panel
             loopIndex++;
         }
 
-        if (distanceAsInt > GameController.Instance.LongHaulPerkDistance)
+        if (profile.currentMission.distance > GameController.Instance.LongHaulPerkDistance)
         {
             RectTransform newType = GameObject.Instantiate<RectTransform>(typeItemPrefab);
 
@@ -317,7 +317,7 @@ public class UIMissionCompleted : Jalnovio.Panel
             }
         }
 
-        if (distanceAsInt > GameController.Instance.LongHaulPerkDistance)
+        if (profile.currentMission.distance > GameController.Instance.LongHaulPerkDistance)
         {
             int coins = (int)(profile.currentMission.profit * profile.GetPerkFactor("LongHaul"));
 
@@ -363,7 +363,7 @@ public class UIMissionCompleted : Jalnovio.Panel
             item = new MissionCompleteDetailsItem();
             item.name = "Delivery delay";
 
-            int id15minPeriod = (int)((profile.profileData.totalMinutes - profile.currentMission.deliveryAt + timeOffset) / 15f) - 1;
+            int id15minPeriod = Mathf.Max((int)((profile.profileData.totalMinutes - profile.currentMission.deliveryAt + timeOffset) / 15f) - 1, 0);
             item.coins = (int)(id15minPeriod * totalCoinsPositive / 100f);
             item.multiplier = -1;
             item.exp = (int)(maxExpValue - (maxExpValue) * Mathf.InverseLerp(profile.currentMission.deliveryAt, profile.currentMission.deliveryAt + (profile.currentMission.deliveryAt - profile.currentMission.missionDriveTime), profile.profileData.totalMinutes + timeOffset));

@@ -16,6 +16,9 @@ public class UINotifications : MonoBehaviour {
 
     void OnEnable() {
         Notifications.OnNotification += EnqNotification;
+        if (q) {
+            StartCoroutine(DeqNotification());
+        }
     }
 
     void OnDisable() {

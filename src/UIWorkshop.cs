@@ -524,7 +524,7 @@ public class UIWorkshop : AnimatedPanel
 				MeshRenderer rend = mods.GetComponentInChildren<MeshRenderer>();
 				if (rend != null)
 				{
-					garage.Recolour(mods.gameObject.GetComponent<MeshRenderer>(), channels);
+					garage.Recolour(rend, channels);
 				}
 			}
 		}
@@ -843,6 +843,7 @@ public class UIWorkshop : AnimatedPanel
 	public void UnEquip(ModificationsObject mod, bool safeFirst = false)
 	{
 		UnEquip(mod.type);
+		ModifeVehicle(mod, false);
 
 		foreach (ModificationsObject modObj in mod.type.modifications)
 		{
@@ -957,7 +958,7 @@ public class UIWorkshop : AnimatedPanel
 						Destroy(modExDetail.transform.GetChild(j).gameObject);
 					}
 					modModel.transform.SetParent(modExDetail.transform);
-					modModel.transform.localRotation = new Quaternion(0, 0, 0, 0);
+					modModel.transform.localRotation = Quaternion.identity;
 					modModel.transform.localPosition = new Vector3(0, 0, 0f);
 					SetSnapshotCameraLayer(modModel);
 				}

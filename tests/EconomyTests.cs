@@ -103,6 +103,27 @@ public class EconomyTests : GameTest
         Assert.Null(p.currentMission.trailer);
         Assert.Null(Saved().trailer);
         Assert.Equal(p.profileData.coins, Profiles.GetInstance().LoadProfile(p.profileID).profileData.coins);
+
+        // Ten minutes late, in miles, on a 200 km haul: no delay, the long-haul perk pays and the drive is perfect.
+        PlayerPrefs.SetString("settings_metrics", "1");
+        p.perks["LongHaul"] = 1;
+        p.currentMission = World.Job(1, 2, 0, 40, 200);
+        TruckEvents.GetInstance().MissionAccepted();
+        p.profileData.totalMinutes += 210;
+        coins = p.profileData.coins;
+        stars = p.profileData.stars;
+        perks = p.profileData.perkPoints;
+        GameEvents.Instance.ParkingCompleted(EndMissionPoint.TriggerActionTypes.ENTERBACK);
+        for (int i = 0; i < 2000 && !done.continueButton.activeSelf; i++)
+        {
+            EngineHost.Step();
+        }
+        EngineHost.Run(1f);
+        listed = done.summaryItemsContainer.GetComponentsInChildren<SummaryItem>().Select(s => s.item).ToList();
+        Assert.Contains(listed, i => i.name == "LongHaul" && i.coins == 800);
+        Assert.DoesNotContain(listed, i => i.name == "Delivery delay");
+        Assert.Equal(listed.Sum(i => i.coins * i.multiplier), p.profileData.coins - coins);
+        Assert.Equal(1 + 5 * (p.profileData.perkPoints - perks), p.profileData.stars - stars);
         Assert.Empty(EngineHost.Errors);
     }
 

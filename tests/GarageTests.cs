@@ -131,6 +131,12 @@ public class GarageTests : GameTest
         Assert.Equal("400 HP", w.engine.text);
         Assert.Equal(400, Current.trucks[0].engine);
         Assert.True(Saved().trucks[0].mods.Last().use);
+        // unequipped where no engine must stay, the truck loses the mod's power
+        ModificationsObject engine1 = World.Truck1.modifications[2].modifications[0];
+        engine1.cantBeUnEquip = false;
+        w.UnEquip(Current.tmpMod, true);
+        Assert.Equal(300, Current.trucks[0].engine);
+        engine1.cantBeUnEquip = true;
 
         rows[0].toggle.isOn = true;
         Assert.Equal("Equip", w.modifyText.text);

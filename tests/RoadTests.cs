@@ -179,6 +179,11 @@ public class RoadTests : GameTest
         try
         {
             MissionDataObject job = SelectJob();
+            job.expiresAt = Current.profileData.totalMinutes + Game.environmentConfiguration.timeOffset + 90;
+            GameEvents.Instance.TimeChanged();
+            MissionDetails details = Find<MissionDetails>();
+            Assert.Equal("Expires in", details.timeLabel.text);
+            Assert.Equal("01:30", details.time.text);
             MapMissionPoint source = System.Array.Find(Object.FindObjectsOfType<MapMissionPoint>(), m => m.missionPoint == job.missionPoint);
             Drive(source.gates[0].transform.position + new Vector3(0, 0.5f, 0));
             Assert.True(offered);

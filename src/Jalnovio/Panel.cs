@@ -11,6 +11,7 @@ namespace Jalnovio
         {
             parameters = panelParams;
             isOpened = true;
+            gameObject.SetActive(true);
         }
 
         public virtual void Close()

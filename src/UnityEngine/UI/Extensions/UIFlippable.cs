@@ -12,11 +12,11 @@ namespace UnityEngine.UI.Extensions
     /// <summary>
     /// Is the tranform flippd horizontally?
     /// </summary>
-    public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
+    public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; GetComponent<Graphic>().SetVerticesDirty(); } }
     /// <summary>
     /// Is the transform flipped vertically?
     /// </summary>
-    public bool vertical { get { return m_Veritical; } set { m_Veritical = value; } }
+    public bool vertical { get { return m_Veritical; } set { m_Veritical = value; GetComponent<Graphic>().SetVerticesDirty(); } }
     protected void OnValidate()
     {
       GetComponent<Graphic>().SetVerticesDirty();
