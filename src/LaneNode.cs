@@ -61,7 +61,7 @@ public class LaneNode : MGAlgorithm.GraphNode<MGAiLane>
                     for (int i = 0; i < data.parentRoadway.lanes.Count; i++)
                     {
                         var nextLane = data.parentRoadway.lanes[i];
-                        if (nextLane == null || nextLane == data || !nextLane.isNavigationEnabled)
+                        if (nextLane == null || nextLane == data || !nextLane.isNavigationEnabled || (useLaneChangeLimit && laneChanges + Mathf.Abs(nextLane.laneIndex - data.laneIndex) > laneChangeLimit))
                             continue;
 
                         var edge = new MGAlgorithm.GraphEdge<MGAiLane>();

@@ -255,7 +255,7 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
       //random color
       if(hasRandomColor){
         for(int i = 0; i < randomColorRenderers.Length; i++) {
-          randomColorRenderers[i].sharedMaterial.SetColor(colorFieldName, new Color(Random.Range(0f, 1f), Random.Range(0f, 1f), Random.Range(0f, 1f), 1f));
+          randomColorRenderers[i].material.SetColor(colorFieldName, new Color(Random.Range(0f, 1f), Random.Range(0f, 1f), Random.Range(0f, 1f), 1f));
         }
       }
 
@@ -507,7 +507,7 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
 
       //limit speed based on next waypoint dot
       if (mHasNextWaypoint) {
-        float nextDot = Vector3.Dot(mForward, (mNextWaypointPosition - mWaypointPosition).normalized);
+        float nextDot = Mathf.Max(0f, Vector3.Dot(mForward, (mNextWaypointPosition - mWaypointPosition).normalized));
         if (nextDot < 0.7f) {
           mCarController.maxSpeedForward = mKinematicController.maxSpeedForward = 
               Mathf.Min(mKinematicController.maxSpeedForward, maxTurnSpeed * (0.2f + nextDot * nextDot));
@@ -861,7 +861,7 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
       CheckRaycasts();
     }
     if (waypointDist > 200f) {
-      gameObject.SetActive(false);
+      SetActive(false);
     }
 
     CheckPhysics();
@@ -904,7 +904,7 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
         } else if (mTotalIndicatorTimer > 2f) {
           DisableIndicators();
         }
-      } else if (CurrentLane.parentRoadway == null && currentIndicators == null) {
+      } else if (CurrentLane != null && CurrentLane.parentRoadway == null && currentIndicators == null) {
         Vector3 currTangent = CurrentLane.linearSpline.GetTangent(1);
         Vector3 prevTangent = CurrentLane.linearSpline.GetTangent(0);
 
@@ -978,7 +978,7 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
 
       SetSteeringValues(accumulatedDeltaTime);
       
-      if(mIsActive && CurrentLane.parentRoadway != null) {
+      if(mIsActive && CurrentLane != null && CurrentLane.parentRoadway != null) {
         CheckOvertake();
         CheckLaneChange();
       }

@@ -62,7 +62,8 @@ public class MGAiCrossing : MonoBehaviour
 
         for(int i = 0; i < trafficLightQueue[mCurrentLightIndex].lights.Length; i++)
         {
-            trafficLightQueue[mCurrentLightIndex].lights[i].ChangeLight();
+            if(trafficLightQueue[mCurrentLightIndex].lights[i] != null)
+                trafficLightQueue[mCurrentLightIndex].lights[i].ChangeLight();
         }
 
         mCurrentLightIndex++;
@@ -74,7 +75,8 @@ public class MGAiCrossing : MonoBehaviour
 
         for(int i = 0; i < trafficLightQueue[mCurrentLightIndex].lights.Length; i++)
         {
-            trafficLightQueue[mCurrentLightIndex].lights[i].ChangeLight();
+            if(trafficLightQueue[mCurrentLightIndex].lights[i] != null)
+                trafficLightQueue[mCurrentLightIndex].lights[i].ChangeLight();
         }
     }
 
@@ -113,6 +115,8 @@ public class MGAiCrossing : MonoBehaviour
                             var trafficLightGroup = trafficLightQueue[i];
                             for(int j = 0; j < trafficLightGroup.lights.Length; j++)
                             {
+                                if(trafficLightGroup.lights[j] == null)
+                                    continue;
                                 var val = Vector3.Dot(trafficLightGroup.lights[j].transform.forward, MGVehicleNavigator.vehicleForward);
                                 if(val < nearest)
                                 {

@@ -375,7 +375,7 @@ public class MGAiLane : MonoBehaviour
                                 secondTarget = nextLaneSpline.InterpolateByDistance(distOverLane);
                                 if(lane2TF > nextLane.minTfToBlock && lane2TF < nextLane.minTfToUnlock)
                                 {
-                                    AddVehicleToCrossroad(aiCar);
+                                    nextLane.AddVehicleToCrossroad(aiCar);
                                 }
                             }
                         }

@@ -187,6 +187,7 @@ public class MGAiScheduler : MonoBehaviour
         mAiLanes.Clear();
         mAiCrossroads.Clear();
         mCars.Clear();
-        instance = null;
+        if (instance == this)
+            instance = null;
     }
 }

@@ -172,7 +172,7 @@ public class MGAiSpawnZone : MonoBehaviour
         if (mCam == null)
             return;
 
-        for (int i = mSpawnedVehicles.Count - 1, iter = 0; i > -1 && iter < 2; i--, iter++)
+        for (int i = mSpawnedVehicles.Count - 1, iter = 0; i > -1 && iter < 2; i--)
         {
             veh = mSpawnedVehicles[i];
             var camDist = Vector2.Distance(veh.transform.position.xz(), mCam.transform.position.xz());
@@ -185,6 +185,7 @@ public class MGAiSpawnZone : MonoBehaviour
                     veh.SetActive(false);
                     MGAIPoolManager.GetInstance().SetItem(veh);
                     mSpawnedVehicles.RemoveAt(i);
+                    iter++;
                 }
             }
         }
@@ -272,7 +273,7 @@ public class MGAiSpawnZone : MonoBehaviour
     {
         if (spawnZones != null && spawnZones.Count > 0)
         {
-            spawnZones.Clear();
+            spawnZones.Remove(this);
         }
     }
 }
