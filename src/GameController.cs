@@ -351,6 +351,8 @@ public class GameController : Singleton<GameController>{
     }
 
     private GameObject DeleteModsFromTruckPrefab(GameObject truck){
+        GameObject truckTemp = new GameObject();
+
         ModificationPrefab[] pref = truck.GetComponentsInChildren<ModificationPrefab>();
         Material materialTmp=null;
         foreach(ModificationsTypeObject modTypeObject in currentProfile.trucks[currentProfile.profileData.currentTruck].truckObject.modifications ){
@@ -388,6 +390,7 @@ public class GameController : Singleton<GameController>{
                 UpdateTruckValue(truck);
             }
         }
+        Destroy(truckTemp);
         return truck;
     }
 
