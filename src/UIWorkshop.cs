@@ -201,7 +201,7 @@ public class UIWorkshop : AnimatedPanel
 		List<Color> channels = new List<Color>();
 		if (previewIndex == -1)
 		{
-			channels = garage.selectedPatternData.colors;
+			channels = garage.selectedPatternData != null ? garage.selectedPatternData.colors : channels;
 		}
 		else
 		{

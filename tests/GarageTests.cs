@@ -67,6 +67,7 @@ public class GarageTests : GameTest
         Assert.Equal("90 km/h", garage.maxSpeed.text);
         Assert.Equal("Truck 2", rows[1].truckName.text);
 
+        garage.selectedPatternData = null; // no pattern seen yet, and Truck 2 has none
         rows[1].toggle.isOn = true;
         Assert.False(rows[0].toggle.isOn);
         Assert.Equal("110 km/h", garage.maxSpeed.text);
