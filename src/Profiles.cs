@@ -207,14 +207,14 @@ public class Profiles
 
 	public string GetProfilesIDsMerged()
 	{
-		return this.GetProfilesID().Aggregate((string current, string next) => current + " " + next);
+		return string.Join(" ", this.GetProfilesID());
 	}
 
 	public void DeleteProfile(Profile profile)
 	{
 		MGFile.EasyDelete(profile.profileID);
 		this.profiles.Remove(profile.profileID);
-		PlayerPrefs.SetString("profilesIDs", string.Join(" ", this.GetProfilesID()));
+		PlayerPrefs.SetString("profilesIDs", this.GetProfilesIDsMerged());
 	}
 
 	public static string GenerateProfileID(int length)
