@@ -103,16 +103,16 @@ public class MGAiScheduler : MonoBehaviour
 
     private void AiUpdate()
     {
-        bool firstRun = false;
+        bool hasPreviousTimestamp = false;
 
         while (!mStopThread)
         {
             var timestamp = DateTime.Now;
 
-            if (firstRun)
+            if (hasPreviousTimestamp)
                 deltaTime = (float)((timestamp - mPreviousTimestamp).TotalSeconds);
             else
-                firstRun = true;
+                hasPreviousTimestamp = true;
 
             mPreviousTimestamp = timestamp;
             timer += deltaTime;
