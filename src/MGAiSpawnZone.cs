@@ -116,14 +116,14 @@ public class MGAiSpawnZone : MonoBehaviour
                 return;
 
             GetRandomLaneAndDistance(out lane, out distance);
-            var bideWithOpposite = lane.parentRoadway != null && lane.parentRoadway.bidirectional;
+            var isBidirectional = lane.parentRoadway != null && lane.parentRoadway.bidirectional;
 
             var position = lane.linearSpline.InterpolateByDistance(distance);
 
             if (!Physics.Raycast(position + 2f * Vector3.up, Vector3.down, 3f, groundLayers, QueryTriggerInteraction.Ignore))
                 return;
 
-            var rotation = lane.linearSpline.GetTangentByDistance(distance);
+            var direction = lane.linearSpline.GetTangentByDistance(distance);
             var camDist = Vector2.Distance(mCam.transform.position.xz(), position.xz());
             var camAngle = Vector2.Angle(mCam.transform.forward.xz(), position.xz() - mCam.transform.position.xz());
 
@@ -131,7 +131,7 @@ public class MGAiSpawnZone : MonoBehaviour
             {
                 if ((camDist > minSpawnDistance && (camAngle > minCameraToSpawnPointAngle || IsOccluded(mCam.transform, position))) || camDist > unconditionalSpawnDist)
                 {
-                    if (!Physics.CheckSphere(position, bideWithOpposite ? 15 : 30, collisionCheckLayers, QueryTriggerInteraction.Ignore))
+                    if (!Physics.CheckSphere(position, isBidirectional ? 15 : 30, collisionCheckLayers, QueryTriggerInteraction.Ignore))
                     {
                         veh = MGAIPoolManager.GetInstance().GetItem();
 
@@ -149,8 +149,8 @@ public class MGAiSpawnZone : MonoBehaviour
 
                         veh.transform.position = position;
 
-                        if (rotation.sqrMagnitude > 0.01f)
-                            veh.transform.rotation = Quaternion.LookRotation(rotation);
+                        if (direction.sqrMagnitude > 0.01f)
+                            veh.transform.rotation = Quaternion.LookRotation(direction);
 
 
 
@@ -172,7 +172,7 @@ public class MGAiSpawnZone : MonoBehaviour
         if (mCam == null)
             return;
 
-        for (int i = mSpawnedVehicles.Count - 1, iter = 0; i > -1 && iter < 2; i--)
+        for (int i = mSpawnedVehicles.Count - 1, despawned = 0; i > -1 && despawned < 2; i--)
         {
             veh = mSpawnedVehicles[i];
             var camDist = Vector2.Distance(veh.transform.position.xz(), mCam.transform.position.xz());
@@ -185,7 +185,7 @@ public class MGAiSpawnZone : MonoBehaviour
                     veh.SetActive(false);
                     MGAIPoolManager.GetInstance().SetItem(veh);
                     mSpawnedVehicles.RemoveAt(i);
-                    iter++;
+                    despawned++;
                 }
             }
         }
