@@ -332,8 +332,8 @@ public class MGAiLane : MonoBehaviour
                 Vector3 secondTarget;
                 bool useSecondTarget = true;
 
-                float lengthWithConstant = dist + setWaypointDist;
-                if(lengthWithConstant < aiCar.CurrentLane.linearSpline.Length)
+                float secondTargetDist = dist + setWaypointDist;
+                if(secondTargetDist < aiCar.CurrentLane.linearSpline.Length)
                 {
                     MGLinearSpline currentLaneSpline = aiCar.CurrentLane.linearSpline;
 
@@ -370,7 +370,7 @@ public class MGAiLane : MonoBehaviour
                             }
                             else
                             {
-                                var distOverLane = lengthWithConstant - aiCar.CurrentLane.linearSpline.Length;
+                                var distOverLane = secondTargetDist - aiCar.CurrentLane.linearSpline.Length;
                                 var lane2TF = nextLaneSpline.DistanceToTF(distOverLane);
                                 secondTarget = nextLaneSpline.InterpolateByDistance(distOverLane);
                                 if(lane2TF > nextLane.minTfToBlock && lane2TF < nextLane.minTfToUnlock)
@@ -418,12 +418,12 @@ public class MGAiLane : MonoBehaviour
             }
             else
             {
-                Vector3 clam = linearSpline.Interpolate(AccessLength);
+                Vector3 accessLimitPos = linearSpline.Interpolate(AccessLength);
 
-                if(Vector3.Distance(clam, aiCar.GetPosition()) > 1.5f)
+                if(Vector3.Distance(accessLimitPos, aiCar.GetPosition()) > 1.5f)
                 {
                     dist = linearSpline.TFToDistance(AccessLength);
-                    aiCar.SetWaypoint(clam, Vector3.zero, false);
+                    aiCar.SetWaypoint(accessLimitPos, Vector3.zero, false);
                 }
                 else
                 {
