@@ -724,8 +724,8 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
             }
           }
         } else if(mOvertakenVehicle != null) { //diasble overtake if overtaken vehicle is in front
-          Vector3 relPos = mOvertakenVehicle.GetPosition();
-          if (Vector3.Dot(mForward, mPosition - relPos) > 30 && CanChangeLane(false)) {
+          Vector3 overtakenPos = mOvertakenVehicle.GetPosition();
+          if (Vector3.Dot(mForward, mPosition - overtakenPos) > 30 && CanChangeLane(false)) {
             IsOvertaking = false;
             mOvertakenVehicle = null;
             IsEndingOvertake = true;
@@ -764,9 +764,9 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
     float minPos = targetLane.linearSpline.Length;
 
     for(int i = 0; i < targetLane.CarsOnLane.Count; i++) {
-      MGAiCar t = targetLane.CarsOnLane[i];
-      if (t != this && !t.IsOvertaking && !t.IsEndingOvertake) {
-        float dot = Vector3.Dot(mForward, t.mPosition - mPosition);
+      MGAiCar other = targetLane.CarsOnLane[i];
+      if (other != this && !other.IsOvertaking && !other.IsEndingOvertake) {
+        float dot = Vector3.Dot(mForward, other.mPosition - mPosition);
 
         if(dot < 0 && dot > maxNeg) {
           maxNeg = dot;
@@ -780,9 +780,9 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
 
     if (targetLane.RightLane != null) {
       for (int i = 0; i < targetLane.RightLane.CarsOnLane.Count; i++) {
-        MGAiCar t = targetLane.RightLane.CarsOnLane[i];
-        if (t != this && t.IsOvertaking) {
-          float dot = Vector3.Dot(mForward, t.mPosition - mPosition);
+        MGAiCar other = targetLane.RightLane.CarsOnLane[i];
+        if (other != this && other.IsOvertaking) {
+          float dot = Vector3.Dot(mForward, other.mPosition - mPosition);
           if (dot < 0 && dot > maxNeg) {
             maxNeg = dot;
           }
