@@ -245,8 +245,7 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
         mCurrentTrailer.Rigidbody.centerOfMass = Vector3.zero;
 
         mCurrentTrailer.gameObject.SetActive(true);
-        Rigidbody rb = mCurrentTrailer.GetComponent<Rigidbody>();
-        mTrailerJoint.connectedBody = rb;
+        mTrailerJoint.connectedBody = mCurrentTrailer.GetComponent<Rigidbody>();
       } else if (mTrailerJoint != null) {
         Destroy(mTrailerJoint);
         jointInit = false;
@@ -408,8 +407,7 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
       mKinematicController.throttle = mThrottleInput;
       mKinematicController.brake = mBrakeInput;
       mKinematicController.steer = mSteerInput;
-      MGLinearSpline linearSpline = CurrentLane.linearSpline;
-      mKinematicController.splineDir = linearSpline.GetTangentByDistance(CurrentLaneDistance);
+      mKinematicController.splineDir = CurrentLane.linearSpline.GetTangentByDistance(CurrentLaneDistance);
       mKinematicController.WaypointPos = mWaypointPosition;
     } else {
       mCarController.throttleInput = mThrottleInput;

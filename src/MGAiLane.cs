@@ -335,9 +335,7 @@ public class MGAiLane : MonoBehaviour
                 float secondTargetDist = dist + setWaypointDist;
                 if(secondTargetDist < aiCar.CurrentLane.linearSpline.Length)
                 {
-                    MGLinearSpline currentLaneSpline = aiCar.CurrentLane.linearSpline;
-
-                    secondTarget = currentLaneSpline.InterpolateByDistance(dist + setWaypointDist);
+                    secondTarget = aiCar.CurrentLane.linearSpline.InterpolateByDistance(dist + setWaypointDist);
                 }
                 else
                 {

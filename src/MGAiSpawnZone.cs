@@ -92,9 +92,7 @@ public class MGAiSpawnZone : MonoBehaviour
         }
         else
         {
-            int randomInt = UnityEngine.Random.Range(0, 2);
-
-            if (randomInt == 0)
+            if (UnityEngine.Random.Range(0, 2) == 0)
             {
                 distance = UnityEngine.Random.Range(10, lane.linearSpline.TFToDistance(lane.stoppingPointTf) - 10);
             }
