@@ -514,10 +514,10 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
 
       //limit speed based on blocked to unblocked section
       if (CurrentLane.primaryLanes.Count > 0) {
-        float tDist = CurrentLane.linearSpline.TFToDistance(CurrentLane.minTfToBlock);
-        float leDist = CurrentLane.linearSpline.TFToDistance(CurrentLane.minTfToUnlock);
+        float blockDist = CurrentLane.linearSpline.TFToDistance(CurrentLane.minTfToBlock);
+        float unlockDist = CurrentLane.linearSpline.TFToDistance(CurrentLane.minTfToUnlock);
 
-        if (CurrentLaneDistance > tDist && CurrentLaneDistance < leDist) {
+        if (CurrentLaneDistance > blockDist && CurrentLaneDistance < unlockDist) {
           mCarController.maxSpeedForward = mKinematicController.maxSpeedForward = Mathf.Min(mKinematicController.maxSpeedForward, 0.7f * GetMaxSpeed());
         }
       }

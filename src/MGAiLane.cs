@@ -369,9 +369,9 @@ public class MGAiLane : MonoBehaviour
                             else
                             {
                                 var distOverLane = secondTargetDist - aiCar.CurrentLane.linearSpline.Length;
-                                var lane2TF = nextLaneSpline.DistanceToTF(distOverLane);
+                                var nextLaneTF = nextLaneSpline.DistanceToTF(distOverLane);
                                 secondTarget = nextLaneSpline.InterpolateByDistance(distOverLane);
-                                if(lane2TF > nextLane.minTfToBlock && lane2TF < nextLane.minTfToUnlock)
+                                if(nextLaneTF > nextLane.minTfToBlock && nextLaneTF < nextLane.minTfToUnlock)
                                 {
                                     nextLane.AddVehicleToCrossroad(aiCar);
                                 }
