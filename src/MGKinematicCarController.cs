@@ -65,9 +65,9 @@ public class MGKinematicCarController : MonoBehaviour {
 
 		if (Vector3.Dot (transform.forward, WaypointPos - mRigidbody.position) > 0) {
 			mRigidbody.MovePosition (Vector3.MoveTowards (mRigidbody.position, WaypointPos, mWheelSpeed * Time.deltaTime));
-			Vector3 d = WaypointPos - mRigidbody.position;
-			if (d.sqrMagnitude > 1f && Vector3.Dot(transform.forward, d) > 0) {
-				mRigidbody.MoveRotation (Quaternion.RotateTowards (mRigidbody.rotation, Quaternion.LookRotation (d), 60f * Time.deltaTime));
+			Vector3 toWaypoint = WaypointPos - mRigidbody.position;
+			if (toWaypoint.sqrMagnitude > 1f && Vector3.Dot(transform.forward, toWaypoint) > 0) {
+				mRigidbody.MoveRotation (Quaternion.RotateTowards (mRigidbody.rotation, Quaternion.LookRotation (toWaypoint), 60f * Time.deltaTime));
 			}
 		}
 
