@@ -32,15 +32,15 @@ public class MGSyncTrigger : MonoBehaviour
                 {
                     if (bc.bounds.Contains(r.GetCenter()) && !result.Contains(r))
                     {
-                        bool ignore = true;
+                        bool include = true;
                         foreach (MGRoadObject tempRoad  in roadsToIgnore)
                         {
                             if (tempRoad.GetId() == r.GetId())
                             {
-                                ignore = false;
+                                include = false;
                             }
                         }
-                        if (ignore)
+                        if (include)
                         result.Add(r);
                     }
                 }
@@ -54,15 +54,15 @@ public class MGSyncTrigger : MonoBehaviour
             {
                 if (bc.bounds.Contains(r.GetCenter()) && !result.Contains(r))
                 {
-                    bool ignore = true;
+                    bool include = true;
                     foreach (MGRoadObject tempRoad in roadsToIgnore)
                     {
                         if (tempRoad.GetId() == r.GetId())
                         {
-                            ignore = false;
+                            include = false;
                         }
                     }
-                    if (ignore)
+                    if (include)
                         result.Add(r);
                 }
             }
