@@ -155,9 +155,9 @@ public class MGAlgorithm
 			{
 				var cluster = clusters[j];
 
-				float sqDist = cluster.DistanceFromCluster(item.Position);
+				float dist = cluster.DistanceFromCluster(item.Position);
 
-				if (sqDist < maxDistToMerge)
+				if (dist < maxDistToMerge)
 				{
 					cluster.AddObject (item);
 					foundCluster = true;
@@ -192,9 +192,9 @@ public class MGAlgorithm
 				{
 					var otherCluster = clusters[j];
 
-					float sqDist = cluster.DistanceFromCluster(otherCluster);
+					float dist = cluster.DistanceFromCluster(otherCluster);
 
-					if (sqDist < maxDistToMerge)
+					if (dist < maxDistToMerge)
 					{
 						clusters.RemoveAt(j);
 						clusters.RemoveAt(i);
