@@ -253,9 +253,9 @@ public class MGAlgorithm
 		                                     .Select(x => x.Select(y => y.ClusterPoint).ToArray()));
 	}
 	
-	private static void ExpandCluster <T>(DbscanPoint<T>[] allPoints, DbscanPoint<T> p, DbscanPoint<T>[] neighborPts, int c, float epsilon, int minPts)
+	private static void ExpandCluster <T>(DbscanPoint<T>[] allPoints, DbscanPoint<T> p, DbscanPoint<T>[] neighborPts, int clusterId, float epsilon, int minPts)
 	{
-		p.ClusterId = c;
+		p.ClusterId = clusterId;
 
 		for (int i = 0; i < neighborPts.Length; i ++)
 		{
@@ -277,7 +277,7 @@ public class MGAlgorithm
 
 			if (point.ClusterId == (int)ClusterIds.UNCLASSIFIED || point.ClusterId == (int)ClusterIds.NOISE)
 			{
-				point.ClusterId = c;
+				point.ClusterId = clusterId;
 			}
 		}
 	}
