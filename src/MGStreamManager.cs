@@ -148,13 +148,13 @@ public class MGStreamManager : MonoBehaviour
         updateCounter = 0;
     }
 
-    private void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)
+    private void SceneManager_sceneLoaded(Scene loadedScene, LoadSceneMode mode)
     {
         foreach (RoadStreamScene rs in roadScenes)
         {
-            if (rs.key == arg0.name)
+            if (rs.key == loadedScene.name)
             {
-                rs.scene = arg0;
+                rs.scene = loadedScene;
                 scenesLoadingCount--;
                 break;
             }
@@ -162,9 +162,9 @@ public class MGStreamManager : MonoBehaviour
 
         foreach (RoadNearStreamScene rs in loadedNearScenes)
         {
-            if (rs.key == arg0.name)
+            if (rs.key == loadedScene.name)
             {
-                rs.scene = arg0;
+                rs.scene = loadedScene;
                 scenesLoadingCount--;
                 break;
             }
@@ -172,7 +172,7 @@ public class MGStreamManager : MonoBehaviour
 
         foreach (MGSyncTrigger sync_trigger in cityTriggers)
         {
-            if (sync_trigger.sceneName == arg0.name && sync_trigger.isLoading && !sync_trigger.isLoaded)
+            if (sync_trigger.sceneName == loadedScene.name && sync_trigger.isLoading && !sync_trigger.isLoaded)
             {
                 scenesLoadingCount--;
                 sync_trigger.isLoading = false;
