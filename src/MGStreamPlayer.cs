@@ -14,8 +14,7 @@ public class MGStreamPlayer : MonoBehaviour
     {
         while (true)
         {
-            MGStreamManager mg = MGStreamManager.GetInstance();
-            mg.PlayerChangePosition(transform.position);
+            MGStreamManager.GetInstance().PlayerChangePosition(transform.position);
             yield return new WaitForSeconds(1.0f);
         }
     }
