@@ -23,15 +23,13 @@ public class RenderTextureDisplay : MonoBehaviour, IPointerClickHandler
         }
     }
 
-    private Vector2 GetLocalCursor(PointerEventData dat)
+    private Vector2 GetLocalCursor(PointerEventData eventData)
     {
         Vector2 localCursor;
         var rt = GetComponent<RectTransform>();
 
-        Vector2 localpos = dat.position;
 
-
-        if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, localpos, dat.pressEventCamera, out localCursor))
+        if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, eventData.position, eventData.pressEventCamera, out localCursor))
             return Vector2.zero;
 
 
