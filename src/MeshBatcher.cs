@@ -36,7 +36,6 @@ public class MeshBatcher
 
                 CombineInstance ci = new CombineInstance();
                 ci.mesh = mesh;
-                Quaternion aux = meshFilters[i].transform.rotation;
                 ci.transform = template.transform.worldToLocalMatrix * meshFilters[i].transform.localToWorldMatrix;
 
 
