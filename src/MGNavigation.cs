@@ -648,7 +648,7 @@ public class MGNavigation : MonoBehaviour {
 		MGAiLane newLane = GetClosestLaneByProjection(truckData.position, instance.mLanes, out dist, true, true);
 		instance.mCurrentLane = newLane;
 
-		MGLinearSpline spline= GetResetTransformValues(pos, tangent, ref dist, out newPos, out newRot);
+		GetResetTransformValues(pos, tangent, ref dist, out newPos, out newRot);
 		instance.mCurrentLane = originalLane;
 		truckData.position = newPos;
 		truckData.rotation = newRot;
