@@ -217,11 +217,11 @@ public class MGNavigation : MonoBehaviour {
 			for(int i = 0; i < pathEdges.Count; i++)
 			{
 				MGAiLane lane;
-				float tfStart;
+				float startDist;
 				if (i == 0)
 				{
 					lane = ((LaneNode)pathEdges[i].endNode).data;
-					tfStart = lane.linearSpline.TFToDistance(((LaneNode)pathEdges[i].endNode).enterLength);
+					startDist = lane.linearSpline.TFToDistance(((LaneNode)pathEdges[i].endNode).enterLength);
 					
 					float projectedDistance = lane.linearSpline.GetProjectionLaneDistance(endPos, 10.0f);
 					Vector3 projectedPos = lane.linearSpline.InterpolateByDistance(projectedDistance);
@@ -234,23 +234,23 @@ public class MGNavigation : MonoBehaviour {
 						return;
 					}
 					
-					float tf = projectedDistance;
-					while (tf >= tfStart)
+					float dist = projectedDistance;
+					while (dist >= startDist)
 					{
-						Vector3 pos = lane.linearSpline.InterpolateByDistance(tf);
+						Vector3 pos = lane.linearSpline.InterpolateByDistance(dist);
 						pos.y = instance.trackHeight;
 						points.Add(pos);
-						tf -= resolution;
+						dist -= resolution;
 					}
 				}
 
 
 				lane = ((LaneNode)pathEdges[i].startNode).data;
-				tfStart = lane.linearSpline.TFToDistance(((LaneNode)pathEdges[i].startNode).enterLength);
-				float tfCurrent = lane.linearSpline.Length;
-				while (tfCurrent >= tfStart)
+				startDist = lane.linearSpline.TFToDistance(((LaneNode)pathEdges[i].startNode).enterLength);
+				float currentDist = lane.linearSpline.Length;
+				while (currentDist >= startDist)
 				{
-					Vector3 pos = lane.linearSpline.InterpolateByDistance(tfCurrent);
+					Vector3 pos = lane.linearSpline.InterpolateByDistance(currentDist);
 					pos.y = instance.trackHeight;
 
 					float distance = (points.Count == 0) ? 0.0f : Vector3.Distance(points[points.Count-1], pos);
@@ -259,7 +259,7 @@ public class MGNavigation : MonoBehaviour {
 						points.Add(pos);
 					}
 
-					tfCurrent -= resolution;
+					currentDist -= resolution;
 				}
 			}
 		}
