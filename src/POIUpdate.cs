@@ -32,7 +32,7 @@ public class POIUpdate : MonoBehaviour
 
     public UICamera.CameraMode cameraMode;
 
-    private int optiSwitch;
+    private int frameCounter;
     
 	// Use this for initialization
 	void Start () 
@@ -77,9 +77,9 @@ public class POIUpdate : MonoBehaviour
         
         if(cameraMode == UICamera.CameraMode.Ride)
         {
-            if(optiSwitch++ > 4)
+            if(frameCounter++ > 4)
             {
-                optiSwitch = 0;
+                frameCounter = 0;
 
                 if(currentTruck == null && GameController.Instance.currentTruck != null)
                 {
