@@ -5,9 +5,9 @@ public class TruckAndTrailerDamage : MonoBehaviour
 {
 	TruckData currentTruck;
     float truckDamageThreshold = 10f;
-    float truckDamageMomodifier = 0.5f;
+    float truckDamageModifier = 0.5f;
     float trailerDamageThreshold = 9f;
-    float trailerDamageMomodifier = 0.5f;
+    float trailerDamageModifier = 0.5f;
 	
 	float truckToTrailerDamageTreshold = 12f;
 	float truckToTrailerDamageModifier = 0.3f;
@@ -66,7 +66,7 @@ public class TruckAndTrailerDamage : MonoBehaviour
 
 		if (type == CollisionTrigger.CollisionTypes.TRUCK)
         {
-            damageDone = CalculateDamage(currentTruck.durability, truckDamageThreshold, truckDamageMomodifier, GameController.Instance.currentProfile.GetPerkFactor("SafeDriving"), currentTruck.rotation, truckSmyringAngleMin, truckSmyringFactorMin, collision);
+            damageDone = CalculateDamage(currentTruck.durability, truckDamageThreshold, truckDamageModifier, GameController.Instance.currentProfile.GetPerkFactor("SafeDriving"), currentTruck.rotation, truckSmyringAngleMin, truckSmyringFactorMin, collision);
             if (currentTruck.damage < 100 && currentTruck.damage + damageDone >= 100)
             {
                 MGAnalytics.getInstance().LogEvent("TruckEvents", "Truck_Wrecked", "Truck_Wrecked", 1);
@@ -93,7 +93,7 @@ public class TruckAndTrailerDamage : MonoBehaviour
         }
 		else if (type == CollisionTrigger.CollisionTypes.TRAILER)
         {
-            damageDone = CalculateDamage(100f, trailerDamageThreshold, trailerDamageMomodifier, GameController.Instance.currentProfile.GetPerkFactor("SafeDriving"), GameController.Instance.currentProfile.currentMission.trailerRotation, trailerSmyringAngleMin, trailerSmyringFactorMin, collision);
+            damageDone = CalculateDamage(100f, trailerDamageThreshold, trailerDamageModifier, GameController.Instance.currentProfile.GetPerkFactor("SafeDriving"), GameController.Instance.currentProfile.currentMission.trailerRotation, trailerSmyringAngleMin, trailerSmyringFactorMin, collision);
 
             GameController.Instance.currentProfile.currentMission.trailerDamage += damageDone;
 
@@ -128,14 +128,14 @@ public class TruckAndTrailerDamage : MonoBehaviour
 
     int CalculateDamage(float durability, float treshold, float modifier, float safeDrivingPerkFactor, Quaternion vehicleRotation, float smyringAngleMin, float smyringFactorMin, Collision collision)
     {
-        float safeDrivingFactor = GetSmyringFactor(vehicleRotation, smyringAngleMin, smyringFactorMin, collision);
+        float smyringFactor = GetSmyringFactor(vehicleRotation, smyringAngleMin, smyringFactorMin, collision);
 
         float vel = collision.relativeVelocity.magnitude;
         int damageDone = 0;
 
         if (vel > treshold * 0.2777)
         {
-            damageDone = (int)(safeDrivingFactor * modifier * 3.6f *
+            damageDone = (int)(smyringFactor * modifier * 3.6f *
                 vel * (safeDrivingPerkFactor - (durability - 100) / 100));
         }
 
@@ -165,8 +165,8 @@ public class TruckAndTrailerDamage : MonoBehaviour
             }
             if (damageParticles != null)
             {
-                Vehicle currentTruck = Jalnovio.Singleton<GameController>.Instance.currentTruck;
-                damageParticles.SpawnEngineSmoke(currentTruck.particleSpawnPoint);
+                Vehicle truck = Jalnovio.Singleton<GameController>.Instance.currentTruck;
+                damageParticles.SpawnEngineSmoke(truck.particleSpawnPoint);
             }
         }
     }
