@@ -55,11 +55,11 @@ public class TruckAngle : MonoBehaviour {
 		drivetrain.autoClutch = wasClutch;
 		drivetrain.autoReverse = wasAutoReverse;
 	}
-	float t = 0;
+	float speedCapBlend = 0;
 	void Update()
 	{
-        Vector3 vec = new Vector3(transform.forward.x, 0f, transform.forward.z);
-        angle = AngleSigned(transform.forward, vec, transform.right);
+        Vector3 flatForward = new Vector3(transform.forward.x, 0f, transform.forward.z);
+        angle = AngleSigned(transform.forward, flatForward, transform.right);
 
         if (angle > upHillAngle && active && !drivetrain.engaging)
         {
@@ -90,7 +90,7 @@ public class TruckAngle : MonoBehaviour {
 					transform.GetComponent<MobileCarController> ().unsetThrottle ();
 				}
 				drivetrain.carController.maxSpeed = drivetrain.carController.unlockedMaxSpeed;
-				t = 0;
+				speedCapBlend = 0;
                 drivetrain.carController.downHill = true;
 				once = false;
 			}
@@ -106,8 +106,8 @@ public class TruckAngle : MonoBehaviour {
 			}
 			if (drivetrain.carController.realVelo > drivetrain.carController.maxSpeedOrig)
 			{
-				drivetrain.carController.maxSpeed = Mathf.Lerp(drivetrain.carController.realVelo, drivetrain.carController.maxSpeedOrig, t);
-				t += (drivetrain.carController.speedDescFactor * Time.deltaTime) / (drivetrain.carController.realVelo - drivetrain.carController.maxSpeedOrig);
+				drivetrain.carController.maxSpeed = Mathf.Lerp(drivetrain.carController.realVelo, drivetrain.carController.maxSpeedOrig, speedCapBlend);
+				speedCapBlend += (drivetrain.carController.speedDescFactor * Time.deltaTime) / (drivetrain.carController.realVelo - drivetrain.carController.maxSpeedOrig);
 				if (drivetrain.carController.maxSpeed < drivetrain.carController.maxSpeedOrig)
 				{
 					drivetrain.carController.downHill = false;
