@@ -177,9 +177,9 @@ public class GameController : Singleton<GameController>{
         SetPatternAndColors();
         AddModsToTruckPrefab(truck);
 
-        CamSwitch camSwith = Camera.main.GetComponent<CamSwitch>();
-        camSwith.truck = truck;
-        camSwith.TruckChanged();
+        CamSwitch camSwitch = Camera.main.GetComponent<CamSwitch>();
+        camSwitch.truck = truck;
+        camSwitch.TruckChanged();
 
         currentTruck = truck.GetComponent<Vehicle>();
         RepaintTruck();
@@ -206,16 +206,16 @@ public class GameController : Singleton<GameController>{
         List<Color> colorsChannels = new List<Color>();
         colorsChannels = selectedPatternData != null ? selectedPatternData.colors : colorsChannels;
 
-        ModelMaterialTag [] MMTGo = currentTruck.GetComponentsInChildren<ModelMaterialTag>();
+        ModelMaterialTag [] materialTags = currentTruck.GetComponentsInChildren<ModelMaterialTag>();
 
         if (selectedPatternData != null && selectedPatternData.modObject != null)
         {
 
-            Material m = Resources.Load("TruckMaterials/" + selectedPatternData.modObject.material) as Material;
+            Material patternMaterial = Resources.Load("TruckMaterials/" + selectedPatternData.modObject.material) as Material;
 
-            foreach (ModelMaterialTag mmt in MMTGo)
+            foreach (ModelMaterialTag mmt in materialTags)
             {
-                mmt.gameObject.GetComponent<MeshRenderer>().material = m;
+                mmt.gameObject.GetComponent<MeshRenderer>().material = patternMaterial;
                 SetColors(mmt.gameObject.GetComponent<MeshRenderer>(), colorsChannels);
             }
         }
@@ -286,17 +286,17 @@ public class GameController : Singleton<GameController>{
         {
             if (mod.use && mod.modObject.needModels)
             {
-                GameObject tmpGo=(GameObject)Resources.Load("ModificationsModels/" + mod.modObject.trukNo + "/" + mod.modObject.model);
+                GameObject modModel=(GameObject)Resources.Load("ModificationsModels/" + mod.modObject.trukNo + "/" + mod.modObject.model);
 
                 foreach (ModelExtras mE in extrasArray)
                 {
                     if (mE.modificationType == mod.modObject.type)
                     {
-                        tmpGo = Instantiate(tmpGo);
+                        modModel = Instantiate(modModel);
 
                         if(mE.wheels){
-                            for(int i =0 ;i<tmpGo.transform.childCount;i++){
-								GameObject wheel = tmpGo.transform.GetChild(i).gameObject;
+                            for(int i =0 ;i<modModel.transform.childCount;i++){
+								GameObject wheel = modModel.transform.GetChild(i).gameObject;
 								
 								Transform target = mE.transform.Find(wheel.name);
 								if(target != null){
@@ -310,9 +310,9 @@ public class GameController : Singleton<GameController>{
 								}
 							}
                         }else{
-                            tmpGo.transform.parent = mE.gameObject.transform;
-                            tmpGo.transform.localPosition = Vector3.zero;
-                            tmpGo.transform.localRotation = Quaternion.identity;
+                            modModel.transform.parent = mE.gameObject.transform;
+                            modModel.transform.localPosition = Vector3.zero;
+                            modModel.transform.localRotation = Quaternion.identity;
                         }
 
                     }
@@ -496,10 +496,10 @@ public class GameController : Singleton<GameController>{
 
     public void ChangeVehicleMesh(Vehicle truck) {
         if (currentTruck != null) {
-            var tmpGO = MeshBatcher.CombineModel(currentTruck.gameObject, 2);
+            var combinedMesh = MeshBatcher.CombineModel(currentTruck.gameObject, 2);
 
-            if (tmpGO != null) {
-                SetCombinedTruckMesh(tmpGO);
+            if (combinedMesh != null) {
+                SetCombinedTruckMesh(combinedMesh);
             }
         }
 
@@ -646,8 +646,8 @@ public class GameController : Singleton<GameController>{
 		MapMissionPoint mmpSource = null;
 		MapMissionPoint mmpDestination = null;
 
-		MapMissionPoint[] missionPointsList = FindObjectsOfType<MapMissionPoint>();
-		foreach(MapMissionPoint mmp in missionPointsList){
+		MapMissionPoint[] mapMissionPoints = FindObjectsOfType<MapMissionPoint>();
+		foreach(MapMissionPoint mmp in mapMissionPoints){
 			if(mmp.missionPoint == missionData.missionPoint){
 				mmpSource = mmp;
 			}
@@ -713,8 +713,8 @@ public class GameController : Singleton<GameController>{
         MapMissionPoint mmpSource = null;
         MapMissionPoint mmpDestination = null;
 
-        MapMissionPoint[] missionPointsList = FindObjectsOfType<MapMissionPoint>();
-        foreach (MapMissionPoint mmp in missionPointsList)
+        MapMissionPoint[] mapMissionPoints = FindObjectsOfType<MapMissionPoint>();
+        foreach (MapMissionPoint mmp in mapMissionPoints)
         {
             if (mmp.missionPoint == missionData.missionPoint)
                 mmpSource = mmp;
