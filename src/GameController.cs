@@ -89,7 +89,7 @@ public class GameController : Singleton<GameController>{
 
         GameEvents.OnTimeChanged += TimeChanged;
 
-        GameEvents.OnCameraInstantiate += InstantateCamera;
+        GameEvents.OnCameraInstantiate += InstantiateCamera;
 
         GameEvents.OnTruckInstantiated += AfterUILoaded;
         GameEvents.OnAfterUILoaded += AfterUILoaded;
@@ -114,7 +114,7 @@ public class GameController : Singleton<GameController>{
 
         GameEvents.OnTimeChanged -= TimeChanged;
 
-        GameEvents.OnCameraInstantiate -= InstantateCamera;
+        GameEvents.OnCameraInstantiate -= InstantiateCamera;
 
         GameEvents.OnTruckInstantiated -= AfterUILoaded;
         GameEvents.OnAfterUILoaded -= AfterUILoaded;
@@ -143,7 +143,7 @@ public class GameController : Singleton<GameController>{
         GameEvents.Instance.SetProfile();
     }
 
-	void InstantateCamera(){
+	void InstantiateCamera(){
 		if(cam != null){
 			Destroy(cam);
 		}
