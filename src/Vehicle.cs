@@ -105,13 +105,13 @@ public class Vehicle : MonoBehaviour {
 		Shader.SetGlobalFloat("_LightSwitch", 0);
 	}
 
-	void SwitchExternals(bool swit)
+	void SwitchExternals(bool driverView)
     {
         if(externals.Length == 0)
         {
             return;
         }
-        if(swit)
+        if(driverView)
         {
             for(int i = 0; i < externals.Length; i++)
             {
