@@ -177,21 +177,21 @@ public class Vehicle : MonoBehaviour {
 
     public void ChangeWindshieldVisibility(bool interior)
     {
-        int normalMask = LayerMask.NameToLayer("Player");
-        int aditionalMask = LayerMask.NameToLayer("Invisible");
+        int exteriorLayer = LayerMask.NameToLayer("Player");
+        int interiorLayer = LayerMask.NameToLayer("Invisible");
         
         if (interior)
         {
-            int temp = normalMask;
-            normalMask = aditionalMask;
-            aditionalMask = temp;
+            int temp = exteriorLayer;
+            exteriorLayer = interiorLayer;
+            interiorLayer = temp;
         }
 
         for (int i = 0; i < exteriorWindows.Length; i++)
         {
             if(exteriorWindows[i] != null)
             {
-                exteriorWindows[i].layer = normalMask;
+                exteriorWindows[i].layer = exteriorLayer;
             }
         }
 
@@ -199,7 +199,7 @@ public class Vehicle : MonoBehaviour {
         {
             if (interiorWindows[i] != null)
             {
-                interiorWindows[i].layer = aditionalMask;
+                interiorWindows[i].layer = interiorLayer;
             }
         }
     }
