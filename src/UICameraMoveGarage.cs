@@ -41,10 +41,10 @@ public class UICameraMoveGarage : MonoBehaviour, IPointerEnterHandler, IPointerE
     }
     void LateUpdate ()
     {
-        DoOribit();
+        DoOrbit();
     }
 
-    private void DoOribit()
+    private void DoOrbit()
     {
     }
 
