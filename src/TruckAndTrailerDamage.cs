@@ -173,9 +173,9 @@ public class TruckAndTrailerDamage : MonoBehaviour
 
     float GetSmyringFactor(Quaternion vehicleRotation, float smyringAngleMin, float smyringFactorMin, Collision collision)
     {
-        Vector3 truckBack3D = vehicleRotation * Vector3.back;
+        Vector3 vehicleBack = vehicleRotation * Vector3.back;
         Vector3 contactNormal = collision.contacts[0].normal;
-        float angle = Vector3.Angle(truckBack3D, contactNormal);
+        float angle = Vector3.Angle(vehicleBack, contactNormal);
 
         if (angle > 90) { angle = 180 - angle; }
 
