@@ -41,9 +41,9 @@ public class Trailer : MonoBehaviour
 
     void LightsChanged(Vehicle.LightsTypes type)
     {
-        foreach (GameObject l in lights)
+        foreach (GameObject trailerLight in lights)
         {
-            l.SetActive(type != Vehicle.LightsTypes.NONE);
+            trailerLight.SetActive(type != Vehicle.LightsTypes.NONE);
         }
     }
 
