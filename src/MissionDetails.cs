@@ -63,10 +63,10 @@ public class MissionDetails : MonoBehaviour
 			sign = "-";
 		}
 
-		int hours = minutes % 60;
-		int mins = (minutes - hours) / 60;
+		int mins = minutes % 60;
+		int hours = (minutes - mins) / 60;
 
-		return sign + mins.ToString("D2") + ':' + hours.ToString("D2");
+		return sign + hours.ToString("D2") + ':' + mins.ToString("D2");
 	}
 
 	void NavigationUpdate(int distance)
