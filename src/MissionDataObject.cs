@@ -52,7 +52,7 @@ public class MissionDataObject
     {
         get
         {
-            return (int)((float)profit * 1.5f);
+            return (int)(profit * 1.5f);
         }
     }
 

@@ -239,7 +239,7 @@ public class UIMissionCompleted : Jalnovio.Panel
         }
         else
         {
-            item.exp = (200 + (int)(profile.currentMission.distance / 10));
+            item.exp = (200 + profile.currentMission.distance / 10);
         }
 
         totalCoins += item.coins * item.multiplier;
@@ -444,7 +444,7 @@ public class UIMissionCompleted : Jalnovio.Panel
 
         if (item.coins != 0)
         {
-            float factor = ((float)item.coins / (float)totalCoinsPositive) * item.multiplier;
+            float factor = ((float)item.coins / totalCoinsPositive) * item.multiplier;
             currentSliderValue += factor;
 
             LeanTween.value(profitSlider.gameObject, profitSlider.value, currentSliderValue, animationTime).setOnUpdate((float val) =>

@@ -52,7 +52,7 @@ public class UINotifications : MonoBehaviour {
                 Destroy(item.gameObject);
             }
         }
-        RectTransform n = Instantiate(singleNotification) as RectTransform;
+        RectTransform n = Instantiate(singleNotification);
         n.SetParent(notificationsList);
         n.GetComponent<RectTransform>().localScale = Vector3.one;
         n.GetComponent<RectTransform>().localPosition = Vector3.zero;
