@@ -39,7 +39,7 @@ public class JobsSingleMission : MonoBehaviour
 	public Image trailerImage;
 	[HideInInspector]
 	public bool isTutorialOn;
-    private float dt = 3f;
+    private float refreshTimer = 3f;
     private int currentTime;
 	public GameObject cancelButton;
 	public GameObject assistantStatus;
@@ -61,10 +61,10 @@ public class JobsSingleMission : MonoBehaviour
 
     public void Update(){
         if(updateTime){
-        	dt+=Time.unscaledDeltaTime;
-            if (dt > 2)
+        	refreshTimer+=Time.unscaledDeltaTime;
+            if (refreshTimer > 2)
             {
-                dt = 0;
+                refreshTimer = 0;
                 expirationTimeValue.text = AssistantsUpdate.Instance.GetFormattedDeliveryTimeFromNow(mission, GameController.Instance.currentProfile.trucks[mission.truckId]);
 				if(cancelButton != null && AssistantsUpdate.Instance.GetDeliveryTimeInMinutesFromNow(mission) < 0){
 					cancelButton.SetActive(false);
@@ -176,7 +176,7 @@ public class JobsSingleMission : MonoBehaviour
 	    }
 
 	    // Get each mission types and instantiate a grid element for it
-	    int gridItemAmounta = 0;
+	    int gridItemCount = 0;
 	    float miscProfitMultiplierValue = 0;
 	    bool isDisabled = false;
 
@@ -221,7 +221,7 @@ public class JobsSingleMission : MonoBehaviour
 	            }
 	        }
 
-	        gridItemAmounta++;
+	        gridItemCount++;
 	    }
 
 	    if(mission.distance > GameController.Instance.LongHaulPerkDistance){
@@ -249,13 +249,13 @@ public class JobsSingleMission : MonoBehaviour
 	            gridItem.GetComponent<ProductTypeItem>().levelOfPerk[i].color = colorOrange; 
 	        }
 
-	        gridItemAmounta++;
+	        gridItemCount++;
 	    }
 
 	    // Load empty icons
 	    if(isDisabled == false)
 	    {
-	        for(int i = gridItemAmounta; i<3; i++)
+	        for(int i = gridItemCount; i<3; i++)
 	        {
 	            InstantiateRectTransformPrefab(typeItemEmptyPrefab);
 	        }
