@@ -174,7 +174,7 @@ public class UIMissionCompleted : Jalnovio.Panel
             GameObject.Destroy(typesGrid.GetChild(i).gameObject);
         }
 
-        int loopIndex = 0;
+        int gridItemCount = 0;
         foreach (ProductTypeObject type in profile.currentMission.product.productType)
         {
             RectTransform newType = GameObject.Instantiate<RectTransform>(typeItemPrefab);
@@ -195,7 +195,7 @@ public class UIMissionCompleted : Jalnovio.Panel
 
             productItems.Add(newTypeObj);
 
-            loopIndex++;
+            gridItemCount++;
         }
 
         if (profile.currentMission.distance > GameController.Instance.LongHaulPerkDistance)
@@ -218,10 +218,10 @@ public class UIMissionCompleted : Jalnovio.Panel
 
             productItems.Add(newTypeObj);
 
-            loopIndex++;
+            gridItemCount++;
         }
 
-        for (int i = loopIndex; i < 3; i++)
+        for (int i = gridItemCount; i < 3; i++)
         {
             RectTransform newType = GameObject.Instantiate<RectTransform>(typeItemEmptyPrefab);
             newType.SetParent(typesGrid);
@@ -257,11 +257,11 @@ public class UIMissionCompleted : Jalnovio.Panel
         int parkingBonus = 0;
         int parkingExp = 0;
 
-        object parkptobj;
-        if (panelParams != null && panelParams.TryGetValue("parking_type", out parkptobj))
+        object parkingTypeValue;
+        if (panelParams != null && panelParams.TryGetValue("parking_type", out parkingTypeValue))
         {
-            EndMissionPoint.TriggerActionTypes parktype = (EndMissionPoint.TriggerActionTypes)parkptobj;
-            switch (parktype)
+            EndMissionPoint.TriggerActionTypes parkingType = (EndMissionPoint.TriggerActionTypes)parkingTypeValue;
+            switch (parkingType)
             {
                 case EndMissionPoint.TriggerActionTypes.ENTERFRONT:
                     parkingBonus = 400;
@@ -363,8 +363,8 @@ public class UIMissionCompleted : Jalnovio.Panel
             item = new MissionCompleteDetailsItem();
             item.name = "Delivery delay";
 
-            int id15minPeriod = Mathf.Max((int)((profile.profileData.totalMinutes - profile.currentMission.deliveryAt + timeOffset) / 15f) - 1, 0);
-            item.coins = (int)(id15minPeriod * totalCoinsPositive / 100f);
+            int lateQuarterHours = Mathf.Max((int)((profile.profileData.totalMinutes - profile.currentMission.deliveryAt + timeOffset) / 15f) - 1, 0);
+            item.coins = (int)(lateQuarterHours * totalCoinsPositive / 100f);
             item.multiplier = -1;
             item.exp = (int)(maxExpValue - (maxExpValue) * Mathf.InverseLerp(profile.currentMission.deliveryAt, profile.currentMission.deliveryAt + (profile.currentMission.deliveryAt - profile.currentMission.missionDriveTime), profile.profileData.totalMinutes + timeOffset));
 
@@ -383,7 +383,7 @@ public class UIMissionCompleted : Jalnovio.Panel
             totalCrystals += item.crystals;
             totalExp += item.exp;
 
-            if (id15minPeriod > 0)
+            if (lateQuarterHours > 0)
                 items.Add(item);
         }
 
