@@ -128,9 +128,9 @@ public class UIAssistantsJobs : Panel, IMapDisplay
 
         missionsHeader.text = GameController.Instance.citiesList[currentCityIndex].cityName;
 
-        int childCount = missionsListContainer.childCount - 1;     //Destroy missions form previous city
+        int lastChildIndex = missionsListContainer.childCount - 1;     //Destroy missions form previous city
 
-        for (int i = childCount; i >= 0; i--)
+        for (int i = lastChildIndex; i >= 0; i--)
         {
             Destroy(missionsListContainer.GetChild(i).gameObject);
         }

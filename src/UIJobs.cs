@@ -86,8 +86,8 @@ public class UIJobs : Panel, IMapDisplay {
         MGNavigation.Disable();
         
         missionsHeader.text = Singleton<GameController>.Instance.citiesList[currentCityIndex].cityName;
-        int i = missionsListContainer.childCount - 1;
-        for (int child = i; child >= 0; child--) {
+        int lastChildIndex = missionsListContainer.childCount - 1;
+        for (int child = lastChildIndex; child >= 0; child--) {
             Destroy(missionsListContainer.GetChild(child).gameObject);
         }
 

@@ -167,9 +167,9 @@ public class UIMissionCompleted : Jalnovio.Panel
         trailer.sprite = trailerSprite;
         truck.sprite = profile.trucks[profile.profileData.currentTruck].image;
 
-        int childs = typesGrid.childCount - 1;
+        int lastChildIndex = typesGrid.childCount - 1;
 
-        for (int i = childs; i >= 0; i--)
+        for (int i = lastChildIndex; i >= 0; i--)
         {
             GameObject.Destroy(typesGrid.GetChild(i).gameObject);
         }
@@ -624,9 +624,9 @@ public class UIMissionCompleted : Jalnovio.Panel
         profitInfoContainer.SetActive(false);
         summaryContainer.SetActive(true);
 
-        int childs = summaryItemsContainer.childCount - 1;
+        int lastChildIndex = summaryItemsContainer.childCount - 1;
 
-        for (int i = childs; i >= 0; i--)
+        for (int i = lastChildIndex; i >= 0; i--)
         {
             GameObject.Destroy(summaryItemsContainer.GetChild(i).gameObject);
         }
