@@ -163,8 +163,7 @@ public class UIMissionCompleted : Jalnovio.Panel
         timeVal = profile.profileData.totalMinutes + timeOffset - profile.currentMission.missionDriveTime;
         time.text = MissionDetails.ToTimeString(timeVal);
 
-        Sprite trailerSprite = SpritesAtlas.GetInstance().GetSprite("ImagesAtlas/images_atlas", profile.currentMission.product.trailerIconName);
-        trailer.sprite = trailerSprite;
+        trailer.sprite = SpritesAtlas.GetInstance().GetSprite("ImagesAtlas/images_atlas", profile.currentMission.product.trailerIconName);
         truck.sprite = profile.trucks[profile.profileData.currentTruck].image;
 
         int lastChildIndex = typesGrid.childCount - 1;
@@ -398,7 +397,6 @@ public class UIMissionCompleted : Jalnovio.Panel
     private void ShowCurrentItemAnimation()
     {
         MissionCompleteDetailsItem item = items[currentAnimationIndex];
-        Profile profile = GameController.Instance.currentProfile;
 
         if (item.coins == 0 && item.crystals == 0 && item.exp == 0)
         {
