@@ -164,19 +164,18 @@ public class UIAssistantsJobs : Panel, IMapDisplay
         sortedSlots = slots.Where(s => s.profileId == profileId).OrderBy(s => s.isLocked ? 1 : 0).ToList();
 
         gameObject.SetActive(true);
-        int n = 0;
 
-        foreach (MissionDataObject sm in sortedSlots)
+        foreach (MissionDataObject mission in sortedSlots)
         {
-            RectTransform tempGO = Instantiate(missionItemPrefab);
-            tempGO.SetParent(missionsListContainer);
+            RectTransform missionItem = Instantiate(missionItemPrefab);
+            missionItem.SetParent(missionsListContainer);
 
-            tempGO.GetComponent<RectTransform>().localScale = Vector3.one;
-            tempGO.GetComponent<RectTransform>().localPosition = Vector3.zero;
+            missionItem.GetComponent<RectTransform>().localScale = Vector3.one;
+            missionItem.GetComponent<RectTransform>().localPosition = Vector3.zero;
 
-            JobsSingleMission missionElement = tempGO.GetComponent<JobsSingleMission>();
-            sm.truckId = truckId;
-            missionElement.mission = sm;
+            JobsSingleMission missionElement = missionItem.GetComponent<JobsSingleMission>();
+            mission.truckId = truckId;
+            missionElement.mission = mission;
             missionElement.toggle.group = toggleGroup;
             missionElement.assistant = assistantData;
             missionElement.uIAssistantsJobs = this;
