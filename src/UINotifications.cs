@@ -12,11 +12,11 @@ public class UINotifications : MonoBehaviour {
 
     Queue<NotificationObject> notifications = new Queue<NotificationObject>();
 
-    bool q;
+    bool isShowing;
 
     void OnEnable() {
         Notifications.OnNotification += EnqNotification;
-        if (q) {
+        if (isShowing) {
             StartCoroutine(DeqNotification());
         }
     }
@@ -27,20 +27,20 @@ public class UINotifications : MonoBehaviour {
 
     void EnqNotification(NotificationObject notification) {
         notifications.Enqueue(notification);
-        if (!q) {
+        if (!isShowing) {
             StartCoroutine(DeqNotification());
         }
     }
 
     IEnumerator DeqNotification() {
         while (notifications.Count > 0) {
-            q = true;
+            isShowing = true;
             RefreshList(notifications.Dequeue());
             yield return new WaitForSeconds(5.5f);
         }
 
         if (notifications.Count == 0) {
-            q = false;
+            isShowing = false;
         }
     }
 
@@ -52,11 +52,11 @@ public class UINotifications : MonoBehaviour {
                 Destroy(item.gameObject);
             }
         }
-        RectTransform n = Instantiate(singleNotification);
-        n.SetParent(notificationsList);
-        n.GetComponent<RectTransform>().localScale = Vector3.one;
-        n.GetComponent<RectTransform>().localPosition = Vector3.zero;
-        SingleNotification notif = n.GetComponent<SingleNotification>();
+        RectTransform notificationItem = Instantiate(singleNotification);
+        notificationItem.SetParent(notificationsList);
+        notificationItem.GetComponent<RectTransform>().localScale = Vector3.one;
+        notificationItem.GetComponent<RectTransform>().localPosition = Vector3.zero;
+        SingleNotification notif = notificationItem.GetComponent<SingleNotification>();
         notif.data = notification;
         notif.notificationsPanel = this;
         notif.Build();
