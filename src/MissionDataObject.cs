@@ -64,11 +64,11 @@ public class MissionDataObject
             {
                 return !isTutorial;
             }
-            foreach (ProductTypeObject ProductType in product.productType)
+            foreach (ProductTypeObject productType in product.productType)
             {
-                if (ProductType != null)
+                if (productType != null)
                 {
-                    int perk = Jalnovio.Singleton<GameController>.Instance.currentProfile.GetPerkLevel(ProductType.name);
+                    int perk = Jalnovio.Singleton<GameController>.Instance.currentProfile.GetPerkLevel(productType.name);
                     if (perk == 0)
                     {
                         return true;
