@@ -39,7 +39,7 @@ public class AssistantData
         job = new MissionDataObject();
     }
 
-    public AssistantData(AssistantData ass) {
+    public AssistantData(AssistantData other) {
         
     }
 
