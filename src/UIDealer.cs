@@ -158,7 +158,7 @@ public class UIDealer : AnimatedPanel
         maxFuel.text = selectedTruck.maxFuel.ToString() + " l";
         engine.text = selectedTruck.engine.ToString() + " HP";
         gears.text = selectedTruck.gears.ToString() + " ";
-        double setMass = System.Math.Round((double)(selectedTruck.mass * 0.001f), 2);
+        double setMass = System.Math.Round(selectedTruck.mass * 0.001f, 2);
         mass.text = setMass.ToString() + " T";
         durability.text = selectedTruck.durability.ToString() + " %";
 

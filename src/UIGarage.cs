@@ -116,7 +116,6 @@ public class UIGarage : AnimatedPanel
             List<GarageSingleTruck> handles = new List<GarageSingleTruck>();
             foreach (TruckData truck in GameController.Instance.currentProfile.trucks )
             {
-                TruckObject t = truck.truckObject;
                 RectTransform truckItem = Instantiate(truckItemPrefab);
                 truckItem.SetParent(trucksListContainer);
                 truckItem.GetComponent<RectTransform>().localScale = Vector3.one;
@@ -158,7 +157,7 @@ public class UIGarage : AnimatedPanel
             TutorialManager.ShowTutorialPopup("truckchoice");
 
             int trucksCount = GameController.Instance.currentProfile.trucks.Count;
-            scroll.verticalNormalizedPosition = ((float) trucksCount - (float) currentIndex) / trucksCount;
+            scroll.verticalNormalizedPosition = ((float) trucksCount - currentIndex) / trucksCount;
         }
     }
 
@@ -175,8 +174,6 @@ public class UIGarage : AnimatedPanel
 
     public void SelectTruck(TruckData truck)
     {
-        bool locked = true;
-
         //Delete truck model in right panel
         if (truckModel != null) Destroy(truckModel);
         if (dealer.truckModel != null) Destroy(dealer.truckModel);
@@ -199,7 +196,7 @@ public class UIGarage : AnimatedPanel
 		maxFuel.text = selectedTruck.maxFuel.ToString() + " l";
 		engine.text = selectedTruck.engine.ToString() + " HP";
 		gears.text = selectedTruck.gears.ToString() + " ";
-        double setMass = System.Math.Round((double)(selectedTruck.mass * 0.001f), 2);
+        double setMass = System.Math.Round(selectedTruck.mass * 0.001f, 2);
 		mass.text = setMass.ToString() + " T";
 		durability.text = selectedTruck.durability.ToString() + " %";
 		int truckId = 0;
@@ -232,7 +229,6 @@ public class UIGarage : AnimatedPanel
             {
                 Debug.LogError("assistant job = null!");
             }
-                    AssistantData assistant = data;
                     cancelAssistantMission.assistant = data;
                     cancelAssistantMission.mission.mission = data.job;
                 }
