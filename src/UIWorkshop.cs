@@ -160,9 +160,9 @@ public class UIWorkshop : AnimatedPanel
 
 	}
 
-	public void SetPatternAndColors(ModificationsObject modData = null, ModData data = null)
+	public void SetPatternAndColors(ModificationsObject mod = null, ModData data = null)
 	{
-		if (modData == null)
+		if (mod == null)
 		{
 			foreach (ModData modOn in garage.selectedTruckInGarage.mods)
 			{
@@ -187,8 +187,8 @@ public class UIWorkshop : AnimatedPanel
 			else
 			{
 				ModData tmpData = new ModData();
-				tmpData.modObject = modData;
-				tmpData.colors = modData.baseColors;
+				tmpData.modObject = mod;
+				tmpData.colors = mod.baseColors;
 
 				garage.selectedPatternData = tmpData;
 			}
