@@ -223,10 +223,10 @@ public class UIWorkshop : AnimatedPanel
 		if (garage.selectedPatternData != null && garage.selectedPatternData.modObject != null)
 		{
 			Material matTmp = Resources.Load("TruckMaterials/" + garage.selectedPatternData.modObject.material) as Material;
-			foreach (ModelMaterialTag mat in bodyColoredParts)
+			foreach (ModelMaterialTag part in bodyColoredParts)
 			{
-				mat.gameObject.GetComponent<MeshRenderer>().material = matTmp;
-				SetColors(mat.gameObject.GetComponent<MeshRenderer>(), channels);
+				part.gameObject.GetComponent<MeshRenderer>().material = matTmp;
+				SetColors(part.gameObject.GetComponent<MeshRenderer>(), channels);
 			}
 		}
 
@@ -235,13 +235,13 @@ public class UIWorkshop : AnimatedPanel
 		{
 			if (modtmp.modObject.needModels)
 			{
-				foreach (ModificationPrefab mods in modificationPrefabs)
+				foreach (ModificationPrefab modPrefab in modificationPrefabs)
 				{
-					MeshRenderer[] rend = mods.GetComponentsInChildren<MeshRenderer>();
-					foreach (MeshRenderer mat in rend)
+					MeshRenderer[] renderers = modPrefab.GetComponentsInChildren<MeshRenderer>();
+					foreach (MeshRenderer meshR in renderers)
 					{
 
-						SetColors(mat, channels);
+						SetColors(meshR, channels);
 					}
 				}
 			}
@@ -512,16 +512,16 @@ public class UIWorkshop : AnimatedPanel
 			}
 
 			Material matTmp = Resources.Load("TruckMaterials/" + mod.material) as Material;
-			foreach (ModelMaterialTag mat in bodyColoredParts)
+			foreach (ModelMaterialTag part in bodyColoredParts)
 			{
-				mat.gameObject.GetComponent<MeshRenderer>().material = matTmp;
-				garage.Recolour(mat.gameObject.GetComponent<MeshRenderer>(), channels);
+				part.gameObject.GetComponent<MeshRenderer>().material = matTmp;
+				garage.Recolour(part.gameObject.GetComponent<MeshRenderer>(), channels);
 			}
 
 			ModificationPrefab[] modificationPrefabs = garage.truckModel.GetComponentsInChildren<ModificationPrefab>();
-			foreach (ModificationPrefab mods in modificationPrefabs)
+			foreach (ModificationPrefab modPrefab in modificationPrefabs)
 			{
-				MeshRenderer rend = mods.GetComponentInChildren<MeshRenderer>();
+				MeshRenderer rend = modPrefab.GetComponentInChildren<MeshRenderer>();
 				if (rend != null)
 				{
 					garage.Recolour(rend, channels);
@@ -570,11 +570,11 @@ public class UIWorkshop : AnimatedPanel
 	public void UnShowMod()
 	{
 		ModificationPrefab[] modificationPrefabs = garage.truckModel.GetComponentsInChildren<ModificationPrefab>();
-		foreach (ModificationPrefab mod in modificationPrefabs)
+		foreach (ModificationPrefab modPrefab in modificationPrefabs)
 		{
-			if (!mod.mod.use)
+			if (!modPrefab.mod.use)
 			{
-				Destroy(mod.gameObject);
+				Destroy(modPrefab.gameObject);
 			}
 		}
 
@@ -585,15 +585,15 @@ public class UIWorkshop : AnimatedPanel
 	//IN PREVIEW
 	public void UnShowMod(ModificationsObject mod)
 	{
-		ModelExtras[] modExDetail = garage.truckModel.GetComponentsInChildren<ModelExtras>();
+		ModelExtras[] modExtras = garage.truckModel.GetComponentsInChildren<ModelExtras>();
 
-		foreach (ModelExtras modEx in modExDetail)
+		foreach (ModelExtras modEx in modExtras)
 		{
 			if (modEx.name == mod.type.typeName)
 			{
-				MeshRenderer[] testet2 = modEx.GetComponentsInChildren<MeshRenderer>();
+				MeshRenderer[] renderers = modEx.GetComponentsInChildren<MeshRenderer>();
 				{
-					foreach (MeshRenderer meshR in testet2)
+					foreach (MeshRenderer meshR in renderers)
 					{
 
 						Destroy(meshR.gameObject);
