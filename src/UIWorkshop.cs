@@ -124,11 +124,11 @@ public class UIWorkshop : AnimatedPanel
 
 
 		TutorialManager.ShowTutorialPopup("garagepart");
-		TruckData modList = garage.selectedTruckInGarage;
+		TruckData truck = garage.selectedTruckInGarage;
 
 
 		//-----------BUILD EVERY PANEL--------------
-		foreach (ModificationsTypeObject modTypeTmp in modList.truckObject.modifications)
+		foreach (ModificationsTypeObject modTypeTmp in truck.truckObject.modifications)
 		{
 			RectTransform item = Instantiate(modificationsTypeItemPrefab);
 			item.SetParent(modificationsTypeContainer);
@@ -140,7 +140,7 @@ public class UIWorkshop : AnimatedPanel
 			items.workshop = this;
 			items.Build();
 			items.toggle.group = modificationsTypeContainer.GetComponent<ToggleGroup>();
-			if (modList.truckObject.modifications[0].modTypeName == modTypeTmp.modTypeName)
+			if (truck.truckObject.modifications[0].modTypeName == modTypeTmp.modTypeName)
 			{
 				items.toggle.isOn = true;
 			}
@@ -401,23 +401,23 @@ public class UIWorkshop : AnimatedPanel
 	//------Vehicle Modification Values------
 	public void DisplayTruckData()
 	{
-		TruckData modList = garage.selectedTruckInGarage;
+		TruckData truck = garage.selectedTruckInGarage;
 
-		maxSpeed.text = modList.maxSpeed.ToString() + " km/h";
-		maxFuel.text = modList.maxFuel.ToString() + " l";
-		engine.text = modList.engine.ToString() + " HP";
-		gears.text = modList.gears.ToString() + " ";
-		double mass1 = System.Math.Round((modList.mass * 0.001f),2);
+		maxSpeed.text = truck.maxSpeed.ToString() + " km/h";
+		maxFuel.text = truck.maxFuel.ToString() + " l";
+		engine.text = truck.engine.ToString() + " HP";
+		gears.text = truck.gears.ToString() + " ";
+		double mass1 = System.Math.Round((truck.mass * 0.001f),2);
 		mass.text = mass1.ToString() + " T";
-		durability.text = modList.durability.ToString() + " %";
+		durability.text = truck.durability.ToString() + " %";
 
 		//Car panel texts:
-		garage.maxSpeed.text = modList.maxSpeed.ToString() + " km/h";
-		garage.maxFuel.text = modList.maxFuel.ToString() + " l";
-		garage.engine.text = modList.engine.ToString() + " HP";
-		garage.gears.text = "Level " + modList.gears.ToString() + " ";
+		garage.maxSpeed.text = truck.maxSpeed.ToString() + " km/h";
+		garage.maxFuel.text = truck.maxFuel.ToString() + " l";
+		garage.engine.text = truck.engine.ToString() + " HP";
+		garage.gears.text = "Level " + truck.gears.ToString() + " ";
 		garage.mass.text = mass1.ToString() + " T";
-		garage.durability.text = modList.durability.ToString() + " %";
+		garage.durability.text = truck.durability.ToString() + " %";
 	}
 
 	//-----Selecting mod in type-----
@@ -463,8 +463,8 @@ public class UIWorkshop : AnimatedPanel
 		DisplayTruckData();
 		ModData modData = null;
 		ModificationsTypeObject type = mod.type;
-		TruckData modList = garage.selectedTruckInGarage;
-		foreach (ModData modTmp in modList.mods)
+		TruckData truck = garage.selectedTruckInGarage;
+		foreach (ModData modTmp in truck.mods)
 		{
 			if (modTmp.modObject.type == type && modTmp.use)
 			{
@@ -865,42 +865,42 @@ public class UIWorkshop : AnimatedPanel
 	//-------VEHICLE MODIFICATIONS----------
 	public void ModifeVehicle(ModificationsObject mod, bool plusValue)
 	{
-		TruckData modList = garage.selectedTruckInGarage;
+		TruckData truck = garage.selectedTruckInGarage;
 
-		modList.maxSpeed = modList.truckObject.maxSpeed;
-		modList.maxFuel = modList.truckObject.maxFuel;
-		modList.engine = modList.truckObject.engine;
-		modList.gears = modList.truckObject.gears;
-		modList.mass = modList.truckObject.mass;
-		modList.durability = modList.truckObject.durability;
+		truck.maxSpeed = truck.truckObject.maxSpeed;
+		truck.maxFuel = truck.truckObject.maxFuel;
+		truck.engine = truck.truckObject.engine;
+		truck.gears = truck.truckObject.gears;
+		truck.mass = truck.truckObject.mass;
+		truck.durability = truck.truckObject.durability;
 
-		foreach (ModData modificationsTypes in garage.selectedTruckInGarage.mods)
+		foreach (ModData modData in garage.selectedTruckInGarage.mods)
 		{
-			if (modificationsTypes.modObject != null && modificationsTypes.use)
+			if (modData.modObject != null && modData.use)
 			{
-				if (modificationsTypes.modObject.thingToMod == ModificationsObject.ToMod.maxSpeed)
+				if (modData.modObject.thingToMod == ModificationsObject.ToMod.maxSpeed)
 				{
-					modList.maxSpeed = modList.maxSpeed + modificationsTypes.modObject.valueToMod;
+					truck.maxSpeed = truck.maxSpeed + modData.modObject.valueToMod;
 				}
-				if (modificationsTypes.modObject.thingToMod == ModificationsObject.ToMod.maxFuel)
+				if (modData.modObject.thingToMod == ModificationsObject.ToMod.maxFuel)
 				{
-					modList.maxFuel = modList.maxFuel + modificationsTypes.modObject.valueToMod;
+					truck.maxFuel = truck.maxFuel + modData.modObject.valueToMod;
 				}
-				if (modificationsTypes.modObject.thingToMod == ModificationsObject.ToMod.engine)
+				if (modData.modObject.thingToMod == ModificationsObject.ToMod.engine)
 				{
-					modList.engine = modList.engine + modificationsTypes.modObject.valueToMod;
+					truck.engine = truck.engine + modData.modObject.valueToMod;
 				}
-				if (modificationsTypes.modObject.thingToMod == ModificationsObject.ToMod.gears)
+				if (modData.modObject.thingToMod == ModificationsObject.ToMod.gears)
 				{
-					modList.gears = modList.gears + modificationsTypes.modObject.valueToMod;
+					truck.gears = truck.gears + modData.modObject.valueToMod;
 				}
-				if (modificationsTypes.modObject.thingToMod == ModificationsObject.ToMod.mass)
+				if (modData.modObject.thingToMod == ModificationsObject.ToMod.mass)
 				{
-					modList.mass = modList.mass + modificationsTypes.modObject.valueToMod;
+					truck.mass = truck.mass + modData.modObject.valueToMod;
 				}
-				if (modificationsTypes.modObject.thingToMod == ModificationsObject.ToMod.durability)
+				if (modData.modObject.thingToMod == ModificationsObject.ToMod.durability)
 				{
-					modList.durability = modList.durability + modificationsTypes.modObject.valueToMod;
+					truck.durability = truck.durability + modData.modObject.valueToMod;
 				}
 			}
 		}
