@@ -135,14 +135,14 @@ public class UIWorkshop : AnimatedPanel
 			item.GetComponent<RectTransform>().localScale = Vector3.one;
 			item.GetComponent<RectTransform>().localPosition = Vector3.zero;
 
-			WorkshopSingleItemType items = item.GetComponent<WorkshopSingleItemType>();
-			items.modType = modTypeTmp;
-			items.workshop = this;
-			items.Build();
-			items.toggle.group = modificationsTypeContainer.GetComponent<ToggleGroup>();
+			WorkshopSingleItemType typeItem = item.GetComponent<WorkshopSingleItemType>();
+			typeItem.modType = modTypeTmp;
+			typeItem.workshop = this;
+			typeItem.Build();
+			typeItem.toggle.group = modificationsTypeContainer.GetComponent<ToggleGroup>();
 			if (truck.truckObject.modifications[0].modTypeName == modTypeTmp.modTypeName)
 			{
-				items.toggle.isOn = true;
+				typeItem.toggle.isOn = true;
 			}
 
 			DisplayTruckData();
@@ -317,19 +317,19 @@ public class UIWorkshop : AnimatedPanel
 				item.GetComponent<RectTransform>().localScale = Vector3.one;
 				item.GetComponent<RectTransform>().localPosition = Vector3.zero;
 
-				WorkshopSingleItem items = item.GetComponent<WorkshopSingleItem>();
-				items.mod = modTmp;
-				items.workshop = this;
+				WorkshopSingleItem modItem = item.GetComponent<WorkshopSingleItem>();
+				modItem.mod = modTmp;
+				modItem.workshop = this;
 
-				items.Build();
-				items.toggle.group = modificationsContainer.GetComponent<ToggleGroup>();
-				if (items.modData.use && !items.modData.modObject.isColor)
+				modItem.Build();
+				modItem.toggle.group = modificationsContainer.GetComponent<ToggleGroup>();
+				if (modItem.modData.use && !modItem.modData.modObject.isColor)
 				{
-					items.toggle.isOn = true;
+					modItem.toggle.isOn = true;
 				}
 				else
 				{
-					items.toggle.isOn = false;
+					modItem.toggle.isOn = false;
 				}
 			}
 
