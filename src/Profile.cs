@@ -212,24 +212,24 @@ public class Profile
 	{
 		int playerLevel = this.GetPlayerLevel();
 		this.profileData.playerExperience += experience;
-		int num = this.GetPlayerLevel() - playerLevel;
-		for (int i = 0; i < num; i++)
+		int levelsGained = this.GetPlayerLevel() - playerLevel;
+		for (int i = 0; i < levelsGained; i++)
 		{
 			MGAnalytics.getInstance().Firebase_LogLevelUp(this.m_companyName, (playerLevel + i).ToString());
 		}
-		this.profileData.perkPoints += num;
+		this.profileData.perkPoints += levelsGained;
 	}
 
 	public int GetPlayerLevel()
 	{
 		int exp = this.GetExp();
 		int result = 0;
-		int num = 0;
-		int num2 = 500;
-		while (num <= exp)
+		int nextLevelStart = 0;
+		int step = 500;
+		while (nextLevelStart <= exp)
 		{
-			num += num2;
-			num2 += 600;
+			nextLevelStart += step;
+			step += 600;
 			result++;
 		}
 		return result;
@@ -238,39 +238,39 @@ public class Profile
 	public float GetLevelFill()
 	{
 		int exp = this.GetExp();
-		int num = 0;
-		int num2 = 0;
-		int num3 = 500;
-		int num4 = 1;
-		int num5 = 1;
-		while (num2 <= exp)
+		int level = 0;
+		int nextLevelStart = 0;
+		int step = 500;
+		int levelStart = 1;
+		int levelEnd = 1;
+		while (nextLevelStart <= exp)
 		{
-			num4 = num2;
-			num2 += num3;
-			num3 += 600;
-			num++;
-			num5 = num2;
+			levelStart = nextLevelStart;
+			nextLevelStart += step;
+			step += 600;
+			level++;
+			levelEnd = nextLevelStart;
 		}
-		return (float)(exp - num4) / (float)(num5 - num4);
+		return (float)(exp - levelStart) / (levelEnd - levelStart);
 	}
 
 	public int GetNextLevelExp()
 	{
 		int exp = this.GetExp();
-		int num = 0;
-		int num2 = 0;
-		int num3 = 500;
-		int num4 = 1;
-		int num5 = 1;
-		while (num2 <= exp)
+		int level = 0;
+		int nextLevelStart = 0;
+		int step = 500;
+		int levelStart = 1;
+		int levelEnd = 1;
+		while (nextLevelStart <= exp)
 		{
-			num4 = num2;
-			num2 += num3;
-			num3 += 600;
-			num++;
-			num5 = num2;
+			levelStart = nextLevelStart;
+			nextLevelStart += step;
+			step += 600;
+			level++;
+			levelEnd = nextLevelStart;
 		}
-		return num5 - exp;
+		return levelEnd - exp;
 	}
 
 	public Dictionary<string, int> perks
