@@ -328,11 +328,11 @@ public class Profile
 
 	public PerksObject GetPerkSO(string perkName)
 	{
-		foreach (PerksObject current in Singleton<GameController>.Instance.perksSO)
+		foreach (PerksObject perk in Singleton<GameController>.Instance.perksSO)
 		{
-			if (current.dictionaryKeyName == perkName)
+			if (perk.dictionaryKeyName == perkName)
 			{
-				return current;
+				return perk;
 			}
 		}
 		return null;
@@ -371,6 +371,6 @@ public class Profile
 
     public float GetFatigue ()
     {
-        return ((float) profileData.fatigue / (float) profileData.totalFatigue);
+        return ((float) profileData.fatigue / profileData.totalFatigue);
     }
 }
