@@ -18,8 +18,7 @@ public class GameObjectData
 	{
 		get
 		{
-			Nullable<Vector3> position = this.m_position;
-            return (!position.HasValue) ? Vector3.zero : this.m_position.Value;
+            return (!this.m_position.HasValue) ? Vector3.zero : this.m_position.Value;
 		}
 		set
 		{
@@ -31,8 +30,7 @@ public class GameObjectData
 	{
 		get
 		{
-			Nullable<Vector3> position = this.m_position;
-			return (!position.HasValue) ? Quaternion.identity : this.m_rotation;
+			return (!this.m_position.HasValue) ? Quaternion.identity : this.m_rotation;
 		}
 		set
 		{
