@@ -68,14 +68,14 @@ public class Profiles
 	public Profile LoadProfile(string profileId, string fileName = "profile", bool isRestore = false)
 	{
 		Profile result = new Profile();
-		string text = profileId + "/" + fileName;
+		string path = profileId + "/" + fileName;
 		if (isRestore)
 		{
-			text = profileId + "/previous/" + fileName;
+			path = profileId + "/previous/" + fileName;
 		}
 		try
 		{
-			result = MGFile.EasyLoad<Profile>(text + "?tag=profile", false);
+			result = MGFile.EasyLoad<Profile>(path + "?tag=profile", false);
 		}
 		catch (Exception)
 		{
@@ -108,12 +108,12 @@ public class Profiles
 			profile.saveDate = System.DateTime.Now.ToString("yyyy/MM/dd HH:mm");
 			profile.profileData.saveDate = TimeUtils.GetTotalSeconds().ToString();
 			MGFile.EasySave<Profile>(profile, profile.profileID + "/profile?tag=profile", false);
-			int num = (int)this.ConvertToTimestamp(System.DateTime.Now);
+			int timestamp = (int)this.ConvertToTimestamp(System.DateTime.Now);
 			MGFile.EasyCopy(profile.profileID + "/profile", string.Concat(new string[]
 			{
 				profile.profileID,
 				"/previous/",
-				num.ToString()
+				timestamp.ToString()
 			}));
 			PlayerPrefs.SetString("profilesIDs", this.GetProfilesIDsMerged());
 			if (Profiles.OnGameSaveEnd != null)
@@ -161,12 +161,12 @@ public class Profiles
 	public List<string> GetPreviousList(string profileId)
 	{
 		List<string> list = new List<string>();
-		string text = Application.persistentDataPath + "/" + profileId + "/previous/";
-		if (!Directory.Exists(text))
+		string previousPath = Application.persistentDataPath + "/" + profileId + "/previous/";
+		if (!Directory.Exists(previousPath))
 		{
-			Directory.CreateDirectory(text);
+			Directory.CreateDirectory(previousPath);
 		}
-		DirectoryInfo directoryInfo = new DirectoryInfo(text);
+		DirectoryInfo directoryInfo = new DirectoryInfo(previousPath);
 		FileInfo[] files = directoryInfo.GetFiles("*.*");
 		FileInfo[] array = files;
 		for (int i = 0; i < array.Length; i++)
@@ -219,8 +219,8 @@ public class Profiles
 
 	public static string GenerateProfileID(int length)
 	{
-		char[] array = (from s in Enumerable.Repeat("ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789", length)
+		char[] chars = (from s in Enumerable.Repeat("ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789", length)
 		select s[Profiles.random.Next(s.Length)]).ToArray<char>();
-		return new string(array);
+		return new string(chars);
 	}
 }
