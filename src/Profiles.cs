@@ -50,7 +50,7 @@ public class Profiles
 			string[] profilesIDs = PlayerPrefs.GetString("profilesIDs").Split(new char[]
 			{
 				this.delimiter
-			}).ToArray<string>();
+			});
 			for (int i = 0; i < profilesIDs.Length; i++)
 			{
 				Profile profile = this.LoadProfile(profilesIDs[i], "profile", false);
@@ -168,10 +168,9 @@ public class Profiles
 		}
 		DirectoryInfo directoryInfo = new DirectoryInfo(previousPath);
 		FileInfo[] files = directoryInfo.GetFiles("*.*");
-		FileInfo[] array = files;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < files.Length; i++)
 		{
-			FileInfo fileInfo = array[i];
+			FileInfo fileInfo = files[i];
 			list.Add(fileInfo.Name);
 		}
 		list.Sort();
