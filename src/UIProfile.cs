@@ -64,7 +64,7 @@ public class UIProfile : Panel
         var currentProfile = GameController.Instance.currentProfile;
         if (currentProfile != null)
         {
-            companyName.text = currentProfile.companyName.ToString();
+            companyName.text = currentProfile.companyName;
             var level = currentProfile.GetPlayerLevel();
             levelNo.text = level.ToString();
             exp.value = currentProfile.GetLevelFill();
