@@ -25,8 +25,8 @@ public static class MGFile
 
     static string LocalPath(string path)
     {
-        int tag = path.IndexOf('?');
-        return Path.Combine(Application.persistentDataPath, tag < 0 ? path : path.Substring(0, tag));
+        int tagStart = path.IndexOf('?');
+        return Path.Combine(Application.persistentDataPath, tagStart < 0 ? path : path.Substring(0, tagStart));
     }
 
     public static T EasyLoad<T>(string path, bool encrypt = false)
