@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 7: assistants. Sending runs in the game scene: SelectMission closes every panel "back to driving".
+// Assistants. Sending runs in the game scene: SelectMission closes every panel "back to driving".
 public class AssistantTests : GameTest
 {
     JobsSingleMission picked;

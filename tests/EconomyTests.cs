@@ -5,7 +5,7 @@ using Jalnovio;
 using UnityEngine;
 using Xunit;
 
-// Issue 5: the job board, the payout, cancel and expiry, the coin box, and the rules they rest on.
+// The job board, the payout, cancel and expiry, the coin box, and the rules they rest on.
 public class EconomyTests : GameTest
 {
     static int Now { get { return Current.profileData.totalMinutes + Game.environmentConfiguration.timeOffset; } }

@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 3: the game's frame (Singleton, panels, event hubs, settings, credits, pause, notifications, tutorial, snapshot).
+// The game's frame (Singleton, panels, event hubs, settings, credits, pause, notifications, tutorial, snapshot).
 public class FrameTests : GameTest
 {
     [Fact]

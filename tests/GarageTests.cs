@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 6: the garage, the dealer, the workshop, painting and the mod prices.
+// The garage, the dealer, the workshop, painting and the mod prices.
 public class GarageTests : GameTest
 {
     static T[] Rows<T>(RectTransform list) where T : Component

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Issue 8: on the road. The truck is moved by setting its position, as driving would; collisions are sent as the physics step would.
+// On the road. The truck is moved by setting its position, as driving would; collisions are sent as the physics step would.
 public class RoadTests : GameTest
 {
     static Vehicle Truck { get { return Game.currentTruck; } }
