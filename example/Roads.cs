@@ -13,7 +13,7 @@ public static partial class World
     {
         MGAiLane lane = Add<T>(Go(name, parent, points[0]));
         lane.speedLimit = speed;
-        lane.linearSpline = new MGLinearSpline((FluffyUnderware.Curvy.CurvySpline)null);
+        lane.linearSpline = new MGLinearSpline(null);
         List<Vector3> pts = new List<Vector3>();
         for (int i = 0; i + 1 < points.Length; i++)
         {

@@ -287,7 +287,7 @@ public class WorldTests : GameTest
     [Fact]
     public void SplineAndGraphRulesBeneathTheRoute()
     {
-        MGLinearSpline s = new MGLinearSpline((FluffyUnderware.Curvy.CurvySpline)null);
+        MGLinearSpline s = new MGLinearSpline(null);
         s.mControlPoints.Add(new MGLinearSpline.ControlPoint(new Vector3(0, 0, 0), 0, 0));
         s.mControlPoints.Add(new MGLinearSpline.ControlPoint(new Vector3(30, 0, 0), 30, 0.75f));
         s.mControlPoints.Add(new MGLinearSpline.ControlPoint(new Vector3(30, 0, 10), 40, 1));
@@ -300,7 +300,7 @@ public class WorldTests : GameTest
         Assert.Equal(Vector3.forward, s.GetTangentByDistance(35));
         Assert.Equal(new Vector3(30, 0, 0), s.GetClosestPoint(new Vector3(26, 0, 3)));
         Assert.Equal(20f, s.GetProjectionLaneDistance(new Vector3(20, 0, -4), 0.05f), 0);
-        Assert.Equal(0f, new MGLinearSpline((FluffyUnderware.Curvy.CurvySpline)null).GetProjectionLaneDistance(new Vector3(20, 0, -4)));
+        Assert.Equal(0f, new MGLinearSpline(null).GetProjectionLaneDistance(new Vector3(20, 0, -4)));
 
         // clustering: two groups apart, the DBSCAN point with too few neighbours is noise
         var items = new[] { 0f, 2f, 4f, 100f, 103f, 300f }.Select(x => new MGAlgorithm.DatasetItem<int>(new Vector3(x, 0, 0), (int)x, null)).ToList();
