@@ -34,21 +34,21 @@ namespace UnityEngine
         public byte[] EncodeToJPG()
         {
             int w = System.Math.Max(width, 1), h = System.Math.Max(height, 1), blocks = ((w + 7) / 8) * ((h + 7) / 8);
-            var j = new List<byte> { 0xFF, 0xD8, 0xFF, 0xDB, 0, 67, 0 };
-            for (int i = 0; i < 64; i++) j.Add(1);
-            j.AddRange(new byte[] { 0xFF, 0xC0, 0, 11, 8, (byte)(h >> 8), (byte)h, (byte)(w >> 8), (byte)w, 1, 1, 0x11, 0 });
+            var jpeg = new List<byte> { 0xFF, 0xD8, 0xFF, 0xDB, 0, 67, 0 };
+            for (int i = 0; i < 64; i++) jpeg.Add(1);
+            jpeg.AddRange(new byte[] { 0xFF, 0xC0, 0, 11, 8, (byte)(h >> 8), (byte)h, (byte)(w >> 8), (byte)w, 1, 1, 0x11, 0 });
             for (int t = 0; t < 2; t++)
             {
-                j.AddRange(new byte[] { 0xFF, 0xC4, 0, 20, (byte)(t * 16), 1 });
-                j.AddRange(new byte[16]);
+                jpeg.AddRange(new byte[] { 0xFF, 0xC4, 0, 20, (byte)(t * 16), 1 });
+                jpeg.AddRange(new byte[16]);
             }
-            j.AddRange(new byte[] { 0xFF, 0xDA, 0, 8, 1, 1, 0, 0, 63, 0 });
+            jpeg.AddRange(new byte[] { 0xFF, 0xDA, 0, 8, 1, 1, 0, 0, 63, 0 });
             var scan = new byte[(2 * blocks + 7) / 8];
             scan[scan.Length - 1] |= (byte)((1 << (8 - 2 * blocks % 8) % 8) - 1);
-            j.AddRange(scan);
-            j.Add(0xFF);
-            j.Add(0xD9);
-            return j.ToArray();
+            jpeg.AddRange(scan);
+            jpeg.Add(0xFF);
+            jpeg.Add(0xD9);
+            return jpeg.ToArray();
         }
     }
 
